@@ -1,0 +1,22 @@
+using FluentMigrator.Builders.Create.Table;
+using Nop.Data.Mapping.Builders;
+using MelveVo.Plugin.Marketplace.Amazon.Domain;
+
+namespace MelveVo.Plugin.Marketplace.Amazon.Data;
+
+/// <summary>
+/// Represents an Amazon category map entity builder
+/// </summary>
+public class AmazonCategoryMapEntityBuilder : NopEntityBuilder<AmazonCategoryMap>
+{
+    /// <summary>
+    /// Maps the entity to the database table
+    /// </summary>
+    /// <param name="table">Table</param>
+    public override void MapEntity(CreateTableExpressionBuilder table)
+    {
+        table
+            .WithColumn(nameof(AmazonCategoryMap.CategoryId)).AsString(100).NotNullable()
+            .WithColumn(nameof(AmazonCategoryMap.MarketplaceId)).AsString(50).Nullable();
+    }
+}
