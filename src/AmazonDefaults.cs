@@ -23,32 +23,32 @@ public class AmazonDefaults
     /// Scheduled task for importing orders.
     /// </summary>
     public static (string, string, int) ImportOrdersTask =>
-        ($"{ResourcePrefix}.{SystemName}.ImportOrdersName",
-            "Plugin.ZENDATRA.Amazon.ImportOrdersDescription",
+        ($"{ResourcePrefix}ImportOrdersName",
+            "MelveVo.Plugin.Marketplace.Amazon.Services.ImportOrdersTask",
             600);
 
     /// <summary>
     /// Scheduled task for sending tracking info.
     /// </summary>
     public static (string, string, int) SendTrackingTask =>
-        ($"{ResourcePrefix}.{SystemName}.SendTrackingName",
-            "Plugin.ZENDATRA.Amazon.SendTrackingDescription",
+        ($"{ResourcePrefix}SendTrackingName",
+            "MelveVo.Plugin.Marketplace.Amazon.Services.SendTrackingTask",
             600);
 
     /// <summary>
     /// Scheduled task for uploading listings.
     /// </summary>
     public static (string, string, int) UploadListingsTask =>
-        ($"{ResourcePrefix}.{SystemName}.UploadListingsName",
-            "Plugin.ZENDATRA.Amazon.UploadListingsDescription",
+        ($"{ResourcePrefix}UploadListingsName",
+            "MelveVo.Plugin.Marketplace.Amazon.Services.UploadListingsTask",
             1800);
 
     /// <summary>
     /// Scheduled task for synchronizing price and quantity.
     /// </summary>
     public static (string, string, int) SyncPriceQuantityTask =>
-        ($"{ResourcePrefix}.{SystemName}.SyncPriceQuantityName",
-            "Plugin.ZENDATRA.Amazon.SyncPriceQuantityDescription",
+        ($"{ResourcePrefix}SyncPriceQuantityName",
+            "MelveVo.Plugin.Marketplace.Amazon.Services.SyncPriceQuantityTask",
             900);
 
     /// <summary>
@@ -126,42 +126,42 @@ public class AmazonDefaults
     /// <summary>
     /// Locale used when requesting listing issues.
     /// </summary>
-    public static string IssueLocale => "";
+    public static string IssueLocale => "en_US";
 
     /// <summary>
     /// Path of the Listings Items API.
     /// </summary>
-    public static string ListingsItemsPath => "";
+    public static string ListingsItemsPath => "/listings/2021-08-01/items";
 
     /// <summary>
     /// Path of the Catalog Items API.
     /// </summary>
-    public static string CatalogItemsPath => "";
+    public static string CatalogItemsPath => "/catalog/2022-04-01/items";
 
     /// <summary>
     /// Path of the Product Type Definitions API.
     /// </summary>
-    public static string ProductTypesPath => "";
+    public static string ProductTypesPath => "/definitions/2020-09-01/productTypes";
 
     /// <summary>
     /// Path of the Orders API.
     /// </summary>
-    public static string OrdersPath => "";
+    public static string OrdersPath => "/orders/v0/orders";
 
     /// <summary>
     /// Path of the marketplace participations endpoint.
     /// </summary>
-    public static string MarketplaceParticipationsPath => "";
+    public static string MarketplaceParticipationsPath => "/sellers/v1/marketplaceParticipations";
 
     /// <summary>
     /// Path of the restricted data token endpoint.
     /// </summary>
-    public static string RestrictedDataTokenPath => "";
+    public static string RestrictedDataTokenPath => "/tokens/2021-03-01/restrictedDataToken";
 
     /// <summary>
     /// Marketplace id used in the sandbox.
     /// </summary>
-    public static string SandboxMarketplaceId => "";
+    public static string SandboxMarketplaceId => "ATVPDKIKX0DER";
 
     /// <summary>
     /// Supported marketplaces.
@@ -170,73 +170,73 @@ public class AmazonDefaults
     [
         new("ATVPDKIKX0DER", "US", "United States",
             "https://sellercentral.amazon.com",
-            AmazonRegion.NorthAmerica, "USD", "ALPHA"),
+            AmazonRegion.NorthAmerica, "USD", "en_US"),
         new("A2EUQ1WTGCTBG2", "CA", "Canada",
             "https://sellercentral.amazon.ca",
-            AmazonRegion.NorthAmerica, "CAD", "ALPHA"),
+            AmazonRegion.NorthAmerica, "CAD", "en_CA"),
         new("A1AM78C64UM0Y8", "MX", "Mexico",
             "https://sellercentral.amazon.com.mx",
-            AmazonRegion.NorthAmerica, "MXN", "ALPHA"),
+            AmazonRegion.NorthAmerica, "MXN", "es_MX"),
         new("A2Q3Y263D00KWC", "BR", "Brazil",
             "https://sellercentral.amazon.com.br",
-            AmazonRegion.NorthAmerica, "BRL", "ALPHA"),
+            AmazonRegion.NorthAmerica, "BRL", "pt_BR"),
         new("A1F83G8C2ARO7P", "GB", "United Kingdom",
             "https://sellercentral.amazon.co.uk",
-            AmazonRegion.Europe, "GBP", "UNK"),
+            AmazonRegion.Europe, "GBP", "en_GB"),
         new("A1PA6795UKMFR9", "DE", "Germany",
             "https://sellercentral.amazon.de",
-            AmazonRegion.Europe, "EUR", "BETA"),
+            AmazonRegion.Europe, "EUR", "de_DE"),
         new("APJ6JRA9NG5V4", "IT", "Italy",
             "https://sellercentral.amazon.it",
-            AmazonRegion.Europe, "EUR", "BETA"),
+            AmazonRegion.Europe, "EUR", "it_IT"),
         new("A13V1IB3VIYZZH", "FR", "France",
             "https://sellercentral.amazon.fr",
-            AmazonRegion.Europe, "EUR", "BETA"),
+            AmazonRegion.Europe, "EUR", "fr_FR"),
         new("A1805IZSGTT6HS", "NL", "Netherlands",
             "https://sellercentral.amazon.nl",
-            AmazonRegion.Europe, "EUR", "BETA"),
+            AmazonRegion.Europe, "EUR", "nl_NL"),
         new("A1C3SOZRARQ6R3", "PL", "Poland",
             "https://sellercentral.amazon.pl",
-            AmazonRegion.Europe, "PLN", "BETA"),
+            AmazonRegion.Europe, "PLN", "pl_PL"),
         new("ARBP9OOSHTCHU", "EG", "Egypt",
             "https://sellercentral.amazon.eg",
-            AmazonRegion.Europe, "EGP", "BETA"),
+            AmazonRegion.Europe, "EGP", "ar_AE"),
         new("A33AVAJ2PDY3EV", "TR", "Turkey",
             "https://sellercentral.amazon.com.tr",
-            AmazonRegion.Europe, "TRY", "BETA"),
+            AmazonRegion.Europe, "TRY", "tr_TR"),
         new("A17E79C6D8DWNP", "SA", "Saudi Arabia",
             "https://sellercentral.amazon.sa",
-            AmazonRegion.Europe, "SAR", "BETA"),
+            AmazonRegion.Europe, "SAR", "ar_AE"),
         new("A2VIGQ35RCS4UG", "AE", "United Arab Emirates",
             "https://sellercentral.amazon.ae",
-            AmazonRegion.Europe, "AED", "BETA"),
+            AmazonRegion.Europe, "AED", "en_AE"),
         new("A21TJRUUN4KGV", "IN", "India",
             "https://sellercentral.amazon.in",
-            AmazonRegion.Europe, "INR", "BETA"),
+            AmazonRegion.Europe, "INR", "en_IN"),
         new("A1RKKUPIHCS9HS", "ES", "Spain",
             "https://sellercentral.amazon.es",
-            AmazonRegion.Europe, "EUR", "UNK"),
+            AmazonRegion.Europe, "EUR", "es_ES"),
         new("AMEN7PMS3EDWL", "BE", "Belgium",
             "https://sellercentral.amazon.com.be",
-            AmazonRegion.Europe, "EUR", "UNK"),
+            AmazonRegion.Europe, "EUR", "fr_BE"),
         new("A2NODRKZP88ZB9", "SE", "Sweden",
             "https://sellercentral.amazon.se",
-            AmazonRegion.Europe, "SEK", "UNK"),
+            AmazonRegion.Europe, "SEK", "sv_SE"),
         new("AE08WJ6YKNBMC", "ZA", "South Africa",
             "https://sellercentral.amazon.co.za",
-            AmazonRegion.Europe, "ZAR", "UNK"),
+            AmazonRegion.Europe, "ZAR", "en_ZA"),
         new("A28R8C7NBKEWEA", "IE", "Ireland",
             "https://sellercentral.amazon.ie",
-            AmazonRegion.Europe, "EUR", "UNK"),
+            AmazonRegion.Europe, "EUR", "en_IE"),
         new("A19VAU5U5O7RUS", "SG", "Singapore",
             "https://sellercentral.amazon.sg",
-            AmazonRegion.FarEast, "SGD", "UNK"),
+            AmazonRegion.FarEast, "SGD", "en_SG"),
         new("A39IBJ37TRP1C6", "AU", "Australia",
             "https://sellercentral.amazon.com.au",
-            AmazonRegion.FarEast, "AUD", "BETA"),
+            AmazonRegion.FarEast, "AUD", "en_AU"),
         new("A1VC38T7YXB528", "JP", "Japan",
             "https://sellercentral.amazon.co.jp",
-            AmazonRegion.FarEast, "JPY", "UNK")
+            AmazonRegion.FarEast, "JPY", "ja_JP")
     ];
 
     /// <summary>
@@ -266,12 +266,12 @@ public class AmazonDefaults
     public static IReadOnlyDictionary<string, string> DimensionUnits { get; } =
         new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
         {
-            ["Millimeter"] = "Millimeters", ["Millimeters"] = "Millimeters", ["mm"] = "Millimeters",
-            ["Centimeter"] = "Centimeters", ["Centimeters"] = "Centimeters", ["cm"] = "Centimeters",
-            ["Inch"] = "Inches", ["Inches"] = "Inches", ["in"] = "Inches", ["in."] = "Inches", ["Polegada"] = "Inches",
-            ["Foot"] = "Feet", ["Feet"] = "Feet", ["ft"] = "Feet", ["ft."] = "Feet", ["pés"] = "Feet",
-            ["Meter"] = "Meters", ["Meters"] = "Meters", ["m"] = "Meters", ["m."] = "Meters", ["Metro"] = "Meters",
-            ["Yard"] = "Yards", ["Yards"] = "Yards"
+            ["Millimeter"] = "millimeters", ["Millimeters"] = "millimeters", ["mm"] = "millimeters",
+            ["Centimeter"] = "centimeters", ["Centimeters"] = "centimeters", ["cm"] = "centimeters",
+            ["Inch"] = "inches", ["Inches"] = "inches", ["in"] = "inches", ["in."] = "inches", ["Polegada"] = "inches",
+            ["Foot"] = "feet", ["Feet"] = "feet", ["ft"] = "feet", ["ft."] = "feet", ["pés"] = "feet",
+            ["Meter"] = "meters", ["Meters"] = "meters", ["m"] = "meters", ["m."] = "meters", ["Metro"] = "meters",
+            ["Yard"] = "yards", ["Yards"] = "yards"
         };
 
     /// <summary>
@@ -280,11 +280,11 @@ public class AmazonDefaults
     public static IReadOnlyDictionary<string, string> WeightUnits { get; } =
         new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
         {
-            ["Milligram"] = "Milligrams", ["mg"] = "Milligrams", ["Milligrams"] = "Milligrams",
-            ["Ounce"] = "Ounces", ["oz"] = "Ounces", ["Ounces"] = "Ounces",
-            ["Pound"] = "Pounds", ["lb"] = "Pounds", ["Libra"] = "Pounds", ["Pounds"] = "Pounds",
-            ["Kilogram"] = "Kilograms", ["kg"] = "Kilograms", ["Kilograms"] = "Kilograms",
-            ["Gram"] = "Grams", ["g"] = "Grams", ["Grams"] = "Grams"
+            ["Milligram"] = "milligrams", ["mg"] = "milligrams", ["Milligrams"] = "milligrams",
+            ["Ounce"] = "ounces", ["oz"] = "ounces", ["Ounces"] = "ounces",
+            ["Pound"] = "pounds", ["lb"] = "pounds", ["Libra"] = "pounds", ["Pounds"] = "pounds",
+            ["Kilogram"] = "kilograms", ["kg"] = "kilograms", ["Kilograms"] = "kilograms",
+            ["Gram"] = "grams", ["g"] = "grams", ["Grams"] = "grams"
         };
 
     /// <summary>
@@ -339,8 +339,8 @@ public class AmazonDefaults
         };
 
         return sandbox
-            ? $"https://sandbox.{regionCode}.sellingpartnerapi-amazon.com"
-            : $"https://{regionCode}.sellingpartnerapi-amazon.com";
+            ? $"https://sandbox.sellingpartnerapi-{regionCode}.amazon.com"
+            : $"https://sellingpartnerapi-{regionCode}.amazon.com";
     }
 
     #endregion
@@ -604,10 +604,287 @@ public class AmazonDefaults
 
     #endregion
 
+    #region Admin routes and views
+
+    /// <summary>
+    /// Admin menu URL of the account list.
+    /// </summary>
+    public static string AccountsListRoute => "/Admin/AmazonAccount/List";
+
+    /// <summary>
+    /// Admin menu URL of the listing list.
+    /// </summary>
+    public static string ListingsListRoute => "/Admin/AmazonListing/List";
+
+    /// <summary>
+    /// Admin menu URL of the attribute mappings.
+    /// </summary>
+    public static string AttributeMapsListRoute => "/Admin/AmazonAttributeMap/List";
+
+    /// <summary>
+    /// Admin menu URL of the category mappings.
+    /// </summary>
+    public static string CategoryMapsListRoute => "/Admin/AmazonCategoryMap/List";
+
+    /// <summary>
+    /// Admin menu URL of the imported orders.
+    /// </summary>
+    public static string OrdersListRoute => "/Admin/AmazonOrder/List";
+
+    /// <summary>
+    /// Admin menu URL of the action log.
+    /// </summary>
+    public static string LogsListRoute => "/Admin/AmazonLog/List";
+
+    /// <summary>
+    /// Admin menu URL of the configuration page.
+    /// </summary>
+    public static string ConfigurationRoute => "/Admin/AmazonMarketplace/Configure";
+
+    /// <summary>
+    /// Folder of the admin views.
+    /// </summary>
+    public static string AdminViewPath => "~/Plugins/MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/";
+
+    /// <summary>
+    /// Folder of the product panel view.
+    /// </summary>
+    public static string ViewPath => $"{AdminViewPath}Product/";
+
+    /// <summary>
+    /// Folder of the category panel view.
+    /// </summary>
+    public static string Path => $"{AdminViewPath}Category/";
+
+    /// <summary>
+    /// View of the attribute mappings.
+    /// </summary>
+    public static string AttributeMapViewPath => $"{AdminViewPath}AmazonAttributeMap/List.cshtml";
+
+    /// <summary>
+    /// Partial view of the listing preview.
+    /// </summary>
+    public static string AttributeMapPreviewViewPath => $"{AdminViewPath}AmazonAttributeMap/_Preview.cshtml";
+
+    /// <summary>
+    /// View of the listing list.
+    /// </summary>
+    public static string AdminListingView => $"{AdminViewPath}AmazonListing/List.cshtml";
+
+    /// <summary>
+    /// View of the popup which adds products to the listings.
+    /// </summary>
+    public static string AdminProductPopupView => $"{AdminViewPath}AmazonListing/ProductAddPopup.cshtml";
+
+    /// <summary>
+    /// Permission needed to see the product panel.
+    /// </summary>
+    public static string ManageProductPanelPermissionRecord => Services.AmazonPermissionProvider.Manage;
+
+    /// <summary>
+    /// Pattern of a valid product type.
+    /// </summary>
+    public static string ProductTypeRegexPattern => "^[A-Z0-9_]+$";
+
+    #endregion
+
+    #region Locale resources
+
+    /// <summary>
+    /// Prefix of the admin resources (with a trailing dot).
+    /// </summary>
+    public static string ResourceName => "Admin.MelveVo.Plugin.Marketplace.Amazon.";
+
+    /// <summary>
+    /// Resource keys of the listing pages.
+    /// </summary>
+    public static class ResourceStrings
+    {
+        public static string All => "MelveVo.Plugin.Marketplace.Amazon.Common.All";
+        public static string AdminNoneSelected => $"{ResourceName}Listing.NoneSelected";
+        public static string AdminUploadStarted => $"{ResourceName}Listing.UploadStarted";
+        public static string AdminRefreshStarted => $"{ResourceName}Listing.RefreshStarted";
+        public static string AdminSyncStarted => $"{ResourceName}Listing.SyncStarted";
+        public static string AdminRemoveStarted => $"{ResourceName}Listing.RemoveStarted";
+        public static string AdminRetryDone => $"{ResourceName}Listing.RetryDone";
+        public static string AdminAddDone => $"{ResourceName}Listing.AddDone";
+        public static string AdminAddOneQueued => $"{ResourceName}Listing.AddOneQueued";
+        public static string AdminProductTypeInvalid => $"{ResourceName}Listing.ProductType.Invalid";
+        public static string AdminProductTypeNotListed => $"{ResourceName}Listing.ProductType.NotListed";
+        public static string AdminProductTypeSaved => $"{ResourceName}Listing.ProductType.Saved";
+        public static string AdminAsinChoiceInvalid => $"{ResourceName}Listing.AsinChoice.Invalid";
+        public static string AdminAsinChoiceNotListed => $"{ResourceName}Listing.AsinChoice.NotListed";
+        public static string AdminAsinChoiceSaved => $"{ResourceName}Listing.AsinChoice.Saved";
+    }
+
+    /// <summary>
+    /// Shared resource keys.
+    /// </summary>
+    public static class Locales
+    {
+        public static class Global
+        {
+            public static string Default => "MelveVo.Plugin.Marketplace.Amazon.Common.Default";
+        }
+    }
+
+    #endregion
+
+    #region Listing attributes
+
+    /// <summary>
+    /// Names of the listing attributes and of their parts, as Amazon's product type schemas use them.
+    /// </summary>
+    public static string ValueProperty => "value";
+    public static string UnitProperty => "unit";
+    public static string CurrencyProperty => "currency";
+    public static string LanguageTagProperty => "language_tag";
+    public static string MarketplaceProperty => "marketplace_id";
+    public static string MarketplaceIdKey => "marketplace_id";
+    public static string UnscopedMarketplaceKey => "marketplace_id";
+    public static string TypeProperty => "type";
+    public static string NameProperty => "name";
+    public static string MediaLocationProperty => "media_location";
+    public static string ConditionTypeProperty => "condition_type";
+    public static string MerchantSuggestedAsinProperty => "merchant_suggested_asin";
+    public static string ItemNameProperty => "item_name";
+    public static string BrandProperty => "brand";
+    public static string ManufacturerProperty => "manufacturer";
+    public static string ProductDescriptionProperty => DescriptionAttribute;
+    public static string BulletPointProperty => BulletPointAttribute;
+    public static string ExternalProductIdProperty => "externally_assigned_product_identifier";
+    public static string BuiltInProduct => "supplier_declared_has_product_identifier_exemption";
+    public static string MainProductImageProperty => "main_product_image_locator";
+    public static string OtherProductImageProperty => "other_product_image_locator_";
+    public static string RecommendedBrowseNodesProperty => "recommended_browse_nodes";
+    public static string PurchasableOfferProperty => "purchasable_offer";
+    public static string FulfillmentAvailabilityProperty => "fulfillment_availability";
+    public static string VariationThemeProperty => VariationThemeAttribute;
+    public static string VariationThemeAttribute => "variation_theme";
+    public static string ChildParentageRelationshipProperty => "parentage_level";
+    public static string ChildParentSkuRelationshipProperty => "child_parent_sku_relationship";
+    public static string RelationshipTypeProperty => "child_relationship_type";
+    public static string ParentSkuProperty => "parent_sku";
+    public const string DescriptionAttribute = "product_description";
+    public const string BulletPointAttribute = "bullet_point";
+
+    /// <summary>
+    /// Attributes left out of the change hash: price and quantity are sent by their own patches.
+    /// </summary>
+    public static string CppProperty => PurchasableOfferProperty;
+    public static string NotesProperty => FulfillmentAvailabilityProperty;
+
+    /// <summary>
+    /// Parentage levels of a listing.
+    /// </summary>
+    public static string ParentageParent => "parent";
+    public static string ParentageChild => "child";
+    public static string ParentRelationshipType => ParentageParent;
+    public static string ChildRelationshipType => ParentageChild;
+
+    /// <summary>
+    /// Path of the variation theme names in the schema of the variation_theme property.
+    /// </summary>
+    public static string SchemaItems => "items.properties.name.enum";
+
+    /// <summary>
+    /// Invariant format of numeric attribute values.
+    /// </summary>
+    public static string DecimalFormat => "0.######";
+
+    /// <summary>
+    /// Values of a yes/no attribute.
+    /// </summary>
+    public static class Booleans
+    {
+        public static string True => "true";
+        public static string False => "false";
+    }
+
+    /// <summary>
+    /// JSON schema value types.
+    /// </summary>
+    public static class ValueTypes
+    {
+        public static string Array => "array";
+    }
+
+    /// <summary>
+    /// JSON schema keywords.
+    /// </summary>
+    public static class Meta
+    {
+        public static string Title => "title";
+    }
+
+    #endregion
+
+    #region Order values
+
+    /// <summary>
+    /// Order statuses of the Orders API.
+    /// </summary>
+    public const string OrderStatusUnshipped = "Unshipped";
+    public const string OrderStatusPartiallyShipped = "PartiallyShipped";
+    public const string OrderStatusShipped = "Shipped";
+    public const string OrderStatusInvoiceUnconfirmed = "InvoiceUnconfirmed";
+    public const string OrderStatusCanceled = "Canceled";
+
+    /// <summary>
+    /// Fulfillment channel of the orders fulfilled by Amazon.
+    /// </summary>
+    public static string FulfillmentChannelAfn => "AFN";
+
+    /// <summary>
+    /// Tax collection model whose item amounts exclude the tax.
+    /// </summary>
+    public static string TaxCollectionModel => "MarketplaceFacilitator";
+
+    /// <summary>
+    /// Name of the marketplace in order texts.
+    /// </summary>
+    public static string MarketplaceName => "Amazon";
+
+    /// <summary>
+    /// Shipping method of an order without shipping service level, and the prefix of the level.
+    /// </summary>
+    public static string ShippingMethod => "Amazon";
+    public static string ShippingServiceLevelPrefix => "Amazon ";
+
+    /// <summary>
+    /// Customer IP address of the imported orders.
+    /// </summary>
+    public static string RemoteIpAddress => "127.0.0.1";
+
+    /// <summary>
+    /// SKU and name prefix of the products created for unknown order items.
+    /// </summary>
+    public static string OrderProductPrefix => "AMZ-";
+
+    /// <summary>
+    /// Texts of the order note of an imported order.
+    /// </summary>
+    public static string OrderNoteTitle => "Imported from Amazon, order";
+    public static string MarketplacePrefix => "marketplace";
+    public static string FulfillmentChannelPrefix => "Fulfillment channel:";
+    public static string CurrencyNotFoundPrefix => "(currency";
+    public static string NotFoundSuffix => " not found in the store)";
+
+    /// <summary>
+    /// Texts of the log entry of an imported order.
+    /// </summary>
+    public static string LogOrderImportedPrefix => "Amazon order";
+    public static string LogAsNopOrderNumberPrefix => "imported as order";
+    public static string LogStatus => "status";
+    public static string LogFulfillmentChannel => "fulfillment channel";
+    public static string LogItems => "items";
+
+    #endregion
+
     /// <summary>
     /// Resource prefix for the locale name of the scheduled tasks.
     /// </summary>
-    public static string ResourcePrefix => "Plugin.ZENDATRA.Amazon";
+    public static string ResourcePrefix => "Plugin.ZENDATRA.Amazon.";
 
     #region Caching
 

@@ -6,11 +6,13 @@ public record AmazonMarketplaceInfo(
     string Id,
     string CountryCode,
     string CountryName,
-    string CurrencyCode,
+    string SellerCentralUrl,
     AmazonRegion Region,
-    string LanguageTag,
-    string DomainSuffix)
+    string CurrencyCode,
+    string LanguageTag)
 {
+    public string DomainSuffix => SellerCentralUrl["https://sellercentral.amazon.".Length..];
+
     public string DisplayName => $"{CountryName} (amazon.{DomainSuffix})";
 
     public int PriceDecimals => CurrencyCode == "JPY" ? 0 : 2;

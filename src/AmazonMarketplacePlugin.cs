@@ -120,7 +120,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon
 
         public override async Task UninstallAsync()
         {
-            await _genericAttributeRepository.DeleteAsync(ga => ga.Key.StartsWith(AmazonDefaults.GenericAttributePrefix));
+            await _genericAttributeRepository.DeleteAsync(ga => ga.Key.StartsWith(AmazonDefaults.GenericAttributePrefix) || ga.Key == AmazonDefaults.AsinChoiceAttribute || ga.Key == AmazonDefaults.ShipmentTrackingSentAttribute);
 
             _widgetSettings.ActiveWidgetSystemNames.Remove(AmazonDefaults.SystemName);
             await _settingService.SaveSettingAsync(_widgetSettings);

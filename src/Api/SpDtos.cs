@@ -416,3 +416,161 @@ public class Money
     [JsonProperty("Amount")]
     public string Amount { get; set; }
 }
+
+public class BuyerInfo
+{
+    [JsonProperty("BuyerEmail")]
+    public string BuyerEmail { get; set; }
+}
+
+public class SpAddress
+{
+    [JsonProperty("Name")]
+    public string Name { get; set; }
+
+    [JsonProperty("CompanyName")]
+    public string CompanyName { get; set; }
+
+    [JsonProperty("AddressLine1")]
+    public string AddressLine1 { get; set; }
+
+    [JsonProperty("AddressLine2")]
+    public string AddressLine2 { get; set; }
+
+    [JsonProperty("AddressLine3")]
+    public string AddressLine3 { get; set; }
+
+    [JsonProperty("City")]
+    public string City { get; set; }
+
+    [JsonProperty("County")]
+    public string County { get; set; }
+
+    [JsonProperty("StateOrRegion")]
+    public string StateOrRegion { get; set; }
+
+    [JsonProperty("PostalCode")]
+    public string PostalCode { get; set; }
+
+    [JsonProperty("CountryCode")]
+    public string CountryCode { get; set; }
+
+    [JsonProperty("Phone")]
+    public string Phone { get; set; }
+}
+
+public static class AmazonSubmissionStatus
+{
+    public const string Accepted = "ACCEPTED";
+}
+
+public class SpApiError
+{
+    [JsonProperty("code")]
+    public string Code { get; set; }
+
+    [JsonProperty("message")]
+    public string Message { get; set; }
+
+    [JsonProperty("details")]
+    public string Details { get; set; }
+}
+
+public class CreateRestrictedDataTokenRequest
+{
+    [JsonProperty("restrictedResources")]
+    public List<RestrictedResource> RestrictedResources { get; set; } = [];
+}
+
+public class RestrictedResource
+{
+    [JsonProperty("method")]
+    public string Method { get; set; }
+
+    [JsonProperty("path")]
+    public string Path { get; set; }
+
+    [JsonProperty("dataElements")]
+    public List<string> DataElements { get; set; }
+}
+
+public class CreateRestrictedDataTokenResponse
+{
+    [JsonProperty("restrictedDataToken")]
+    public string RestrictedDataToken { get; set; }
+
+    [JsonProperty("expiresIn")]
+    public int ExpiresIn { get; set; }
+}
+
+public class GetMarketplaceParticipationsResponse
+{
+    [JsonProperty("payload")]
+    public List<MarketplaceParticipation> Payload { get; set; }
+}
+
+public class MarketplaceParticipation
+{
+    [JsonProperty("marketplace")]
+    public SpMarketplace Marketplace { get; set; }
+
+    [JsonProperty("participation")]
+    public Participation Participation { get; set; }
+
+    [JsonProperty("storeName")]
+    public string StoreName { get; set; }
+}
+
+public class SpMarketplace
+{
+    [JsonProperty("id")]
+    public string Id { get; set; }
+
+    [JsonProperty("countryCode")]
+    public string CountryCode { get; set; }
+}
+
+public class Participation
+{
+    [JsonProperty("isParticipating")]
+    public bool IsParticipating { get; set; }
+
+    [JsonProperty("hasSuspendedListings")]
+    public bool HasSuspendedListings { get; set; }
+}
+
+public class ProductTypeList
+{
+    [JsonProperty("productTypes")]
+    public List<ProductTypeInfo> ProductTypes { get; set; }
+}
+
+public class ProductTypeInfo
+{
+    [JsonProperty("name")]
+    public string Name { get; set; }
+
+    [JsonProperty("displayName")]
+    public string DisplayName { get; set; }
+}
+
+public class ProductTypeDefinition
+{
+    [JsonProperty("displayName")]
+    public string DisplayName { get; set; }
+
+    [JsonProperty("schema")]
+    public ProductTypeSchemaLink Schema { get; set; }
+}
+
+public class ProductTypeSchemaLink
+{
+    [JsonProperty("link")]
+    public SchemaLinkResource Link { get; set; }
+}
+
+public class SchemaLinkResource
+{
+    [JsonProperty("resource")]
+    public string Resource { get; set; }
+}

@@ -19,10 +19,6 @@ public class AmazonAccountEntityBuilder : NopEntityBuilder<AmazonAccount>
             .WithColumn(nameof(AmazonAccount.Name)).AsString(400).NotNullable()
             .WithColumn(nameof(AmazonAccount.MarketplaceId)).AsString(20).NotNullable()
             .WithColumn(nameof(AmazonAccount.SellerId)).AsString(100).Nullable()
-            .WithColumn(nameof(AmazonAccount.Region)).AsString(50).Nullable()
-            .WithColumn(nameof(AmazonAccount.AccessKeyId)).AsString(100).Nullable()
-            .WithColumn(nameof(AmazonAccount.SecretAccessKey)).AsString(50).Nullable()
-            .WithColumn(nameof(AmazonAccount.RoleArn)).AsString(255).Nullable()
             .WithColumn(nameof(AmazonAccount.ClientId)).AsString(100).Nullable();
     }
 }

@@ -18,10 +18,10 @@ public class AmazonAttributeMapEntityBuilder : NopEntityBuilder<AmazonAttributeM
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(AmazonAttributeMap.NopAttributeId)).AsString(100).NotNullable()
+            .WithColumn(nameof(AmazonAttributeMap.ProductType)).AsString(100).NotNullable()
             .WithColumn(nameof(AmazonAttributeMap.AmazonAttribute)).AsString(200).NotNullable()
-            .WithColumn(nameof(AmazonAttributeMap.AmazonValue)).AsString(1000).Nullable()
-            .WithColumn(nameof(AmazonAttributeMap.Namespace)).AsString(100).Nullable();
+            .WithColumn(nameof(AmazonAttributeMap.FixedValue)).AsString(1000).Nullable()
+            .WithColumn(nameof(AmazonAttributeMap.Unit)).AsString(100).Nullable();
     }
 
     #endregion

@@ -18,7 +18,7 @@ public class AmazonAttributeValueMapEntityBuilder : NopEntityBuilder<AmazonAttri
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(AmazonAttributeValueMap.AmazonValueLabel)).AsString(1000).Nullable();
+            .WithColumn(nameof(AmazonAttributeValueMap.AmazonValue)).AsString(1000).Nullable();
     }
 
     #endregion

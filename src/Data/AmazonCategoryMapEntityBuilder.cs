@@ -16,7 +16,7 @@ public class AmazonCategoryMapEntityBuilder : NopEntityBuilder<AmazonCategoryMap
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(AmazonCategoryMap.CategoryId)).AsString(100).NotNullable()
-            .WithColumn(nameof(AmazonCategoryMap.MarketplaceId)).AsString(50).Nullable();
+            .WithColumn(nameof(AmazonCategoryMap.ProductType)).AsString(100).Nullable()
+            .WithColumn(nameof(AmazonCategoryMap.BrowseNodeId)).AsString(50).Nullable();
     }
 }

@@ -18,11 +18,11 @@ public class AmazonListingEntityBuilder : NopEntityBuilder<AmazonListing>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(AmazonListing.MerchantSku)).AsString(200).NotNullable()
+            .WithColumn(nameof(AmazonListing.Sku)).AsString(200).NotNullable()
             .WithColumn(nameof(AmazonListing.Asin)).AsString(20).Nullable()
-            .WithColumn(nameof(AmazonListing.CategoryKey)).AsString(100).Nullable()
-            .WithColumn(nameof(AmazonListing.UploadStatus)).AsString(64).Nullable()
-            .WithColumn(nameof(AmazonListing.MappedAttributesJson)).AsString(4000).Nullable();
+            .WithColumn(nameof(AmazonListing.ProductType)).AsString(100).Nullable()
+            .WithColumn(nameof(AmazonListing.DataHash)).AsString(64).Nullable()
+            .WithColumn(nameof(AmazonListing.LastError)).AsString(4000).Nullable();
     }
 
     #endregion

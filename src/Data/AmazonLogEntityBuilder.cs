@@ -18,7 +18,8 @@ public class AmazonLogEntityBuilder : NopEntityBuilder<AmazonLog>
     public override void MapEntity(CreateTableExpressionBuilder table)
     {
         table
-            .WithColumn(nameof(AmazonLog.ReferenceKey)).AsString(400).Nullable();
+            .WithColumn(nameof(AmazonLog.Sku)).AsString(400).Nullable()
+            .WithColumn(nameof(AmazonLog.Message)).AsString(4000).Nullable();
     }
 
     #endregion

@@ -19,9 +19,9 @@ public class AmazonOrderEntityBuilder : NopEntityBuilder<AmazonOrder>
     {
         table
             .WithColumn(nameof(AmazonOrder.AmazonOrderId)).AsString(50).NotNullable()
-            .WithColumn(nameof(AmazonOrder.SellerOrderId)).AsString(50).Nullable()
-            .WithColumn(nameof(AmazonOrder.OrderStatus)).AsString(10).Nullable()
-            .WithColumn(nameof(AmazonOrder.RawPayload)).AsString(4000).Nullable();
+            .WithColumn(nameof(AmazonOrder.AmazonStatus)).AsString(50).Nullable()
+            .WithColumn(nameof(AmazonOrder.FulfillmentChannel)).AsString(10).Nullable()
+            .WithColumn(nameof(AmazonOrder.LastError)).AsString(4000).Nullable();
     }
 
     #endregion

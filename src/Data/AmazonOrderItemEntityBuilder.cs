@@ -19,8 +19,8 @@ public class AmazonOrderItemEntityBuilder : NopEntityBuilder<AmazonOrderItem>
     {
         table
             .WithColumn(nameof(AmazonOrderItem.AmazonOrderItemId)).AsString(50).NotNullable()
-            .WithColumn(nameof(AmazonOrderItem.AmazonSku)).AsString(20).Nullable()
-            .WithColumn(nameof(AmazonOrderItem.AmazonTitle)).AsString(200).Nullable();
+            .WithColumn(nameof(AmazonOrderItem.SellerSku)).AsString(200).Nullable()
+            .WithColumn(nameof(AmazonOrderItem.Asin)).AsString(20).Nullable();
     }
 
     #endregion

@@ -11,6 +11,6 @@ public class AmazonProductTypeEntityBuilder : NopEntityBuilder<AmazonProductType
         table
             .WithColumn(nameof(AmazonProductType.ProductType)).AsString(100).NotNullable()
             .WithColumn(nameof(AmazonProductType.DisplayName)).AsString(400).Nullable()
-            .WithColumn(nameof(AmazonProductType.RequirementsJson)).AsString(int.MaxValue).Nullable();
+            .WithColumn(nameof(AmazonProductType.AttributesJson)).AsString(int.MaxValue).Nullable();
     }
 }

@@ -16,12 +16,6 @@ public class AttributeMappingMigration : Migration
     private const string IX_AttributeMap_Account_Type = "IX_ZENDATRA_AmazonMarketplace_AttributeMap_AccountId_ProductType";
     private const string IX_AttributeValueMap_AttributeMapId = "IX_ZENDATRA_AmazonMarketplace_AttributeValueMap_AttributeMapId";
 
-    private void AddColumnIfMissing(string tableName, string columnName)
-    {
-        if (!Schema.Table(tableName).Column(columnName).Exists())
-            Alter.Table(tableName).AddColumn(columnName).AsBoolean().NotNullable().WithDefaultValue(false);
-    }
-
     private void CreateIndexIfMissing(string tableName, string idxName, bool unique, params string[] columns)
     {
         if (Schema.Table(tableName).Index(idxName).Exists())
@@ -35,31 +29,25 @@ public class AttributeMappingMigration : Migration
 
     public override void Up()
     {
-        // Extend AmazonProductType
-        AddColumnIfMissing(nameof(AmazonProductType), nameof(AmazonProductType.DefaultLocale));
-
-        // Extend AmazonAttributeMap
-        AddColumnIfMissing(nameof(AmazonAttributeMap), nameof(AmazonAttributeMap.Required));
-
         if (!Schema.Table(ProductTypeTableName).Column(nameof(AmazonProductType.AccountId)).Exists())
             Create.TableFor<AmazonProductType>();
 
         if (!Schema.Table(AttributeMapTableName).Column(nameof(AmazonProductType.AccountId)).Exists())
             Create.TableFor<AmazonAttributeMap>();
 
-        if (!Schema.Table(AttributeValueMapTableName).Column(nameof(AmazonProductType.AccountId)).Exists())
+        if (!Schema.Table(AttributeValueMapTableName).Column(nameof(AmazonAttributeValueMap.AttributeMapId)).Exists())
             Create.TableFor<AmazonAttributeValueMap>();
 
-        CreateIndexIfMissing(ProductTypeTableName, IX_ProductType_Account_Type, true, nameof(AmazonAccount), nameof(AmazonProductType));
-        CreateIndexIfMissing(AttributeMapTableName, IX_AttributeMap_Account_Type, false, nameof(AmazonAccount), nameof(AmazonProductType));
-        CreateIndexIfMissing(AttributeValueMapTableName, IX_AttributeValueMap_AttributeMapId, false, nameof(AmazonAttributeMap));
+        CreateIndexIfMissing(ProductTypeTableName, IX_ProductType_Account_Type, true, nameof(AmazonProductType.AccountId), nameof(AmazonProductType.ProductType));
+        CreateIndexIfMissing(AttributeMapTableName, IX_AttributeMap_Account_Type, false, nameof(AmazonAttributeMap.AccountId), nameof(AmazonAttributeMap.ProductType));
+        CreateIndexIfMissing(AttributeValueMapTableName, IX_AttributeValueMap_AttributeMapId, false, nameof(AmazonAttributeValueMap.AttributeMapId));
     }
 
     public override void Down()
     {
         foreach (var table in new[] { AttributeValueMapTableName, AttributeMapTableName, ProductTypeTableName })
         {
-            if (Schema.Table(table).Column(nameof(AmazonProductType.AccountId)).Exists())
+            if (Schema.Table(table).Exists())
                 Delete.Table(table);
         }
     }

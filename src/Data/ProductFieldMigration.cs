@@ -1,6 +1,5 @@
 using FluentMigrator;
 using MelveVo.Plugin.Marketplace.Amazon.Domain;
-using Nop.Core.Domain.Catalog;
 using Nop.Data.Migrations;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Data;
@@ -27,8 +26,7 @@ public class ProductFieldMigration : Migration
     /// </summary>
     public override void Up()
     {
-        AddColumnIfNotExists(nameof(Product), nameof(AmazonAttributeMap.IsRequired));
-        AddColumnIfNotExists(nameof(ProductAttribute), nameof(AmazonAttributeMap.IsRequired));
+        AddColumnIfNotExists(AttributeMappingMigration.AttributeMapTableName, nameof(AmazonAttributeMap.ProductFieldId));
     }
 
     /// <summary>

@@ -67,51 +67,51 @@ public class SchemaMigration : Migration
     public override void Up()
     {
 
-        if (!Schema.Table(nameof(AmazonAccount)).Column(LogTableName).Exists())
+        if (!Schema.Table(AccountTableName).Exists())
             Create.TableFor<AmazonAccount>();
-        if (!Schema.Table(nameof(AmazonCategoryMap)).Column(LogTableName).Exists())
+        if (!Schema.Table(CategoryMapTableName).Exists())
             Create.TableFor<AmazonCategoryMap>();
-        if (!Schema.Table(nameof(AmazonListing)).Column(LogTableName).Exists())
+        if (!Schema.Table(ListingTableName).Exists())
             Create.TableFor<AmazonListing>();
-        if (!Schema.Table(nameof(AmazonOrder)).Column(LogTableName).Exists())
+        if (!Schema.Table(OrderTableName).Exists())
             Create.TableFor<AmazonOrder>();
-        if (!Schema.Table(nameof(AmazonOrderItem)).Column(LogTableName).Exists())
+        if (!Schema.Table(OrderItemTableName).Exists())
             Create.TableFor<AmazonOrderItem>();
-        if (!Schema.Table(nameof(AmazonLog)).Column(LogTableName).Exists())
+        if (!Schema.Table(LogTableName).Exists())
             Create.TableFor<AmazonLog>();
 
-        CreateIndexIfNotExists(nameof(AmazonCategoryMap), IX_ZENDATRA_AmazonMarketplace_CategoryMap_AccountId_CategoryId, true, nameof(AmazonCategoryMap.AccountId), nameof(AmazonCategoryMap.CategoryId));
+        CreateIndexIfNotExists(CategoryMapTableName, IX_ZENDATRA_AmazonMarketplace_CategoryMap_AccountId_CategoryId, true, nameof(AmazonCategoryMap.AccountId), nameof(AmazonCategoryMap.CategoryId));
 
-        CreateIndexIfNotExists(nameof(AmazonListing), IX_ZENDATRA_AmazonMarketplace_Listing_AccountId_Sku, true, nameof(AmazonListing.AccountId), nameof(AmazonListing.Sku));
-        CreateIndexIfNotExists(nameof(AmazonListing), IX_ZENDATRA_AmazonMarketplace_Listing_AccountId_StatusId, false, nameof(AmazonListing.AccountId), nameof(AmazonListing.StatusId));
-        CreateIndexIfNotExists(nameof(AmazonListing), IX_ZENDATRA_AmazonMarketplace_Listing_ProductId, false, nameof(AmazonListing.ProductId));
+        CreateIndexIfNotExists(ListingTableName, IX_ZENDATRA_AmazonMarketplace_Listing_AccountId_Sku, true, nameof(AmazonListing.AccountId), nameof(AmazonListing.Sku));
+        CreateIndexIfNotExists(ListingTableName, IX_ZENDATRA_AmazonMarketplace_Listing_AccountId_StatusId, false, nameof(AmazonListing.AccountId), nameof(AmazonListing.StatusId));
+        CreateIndexIfNotExists(ListingTableName, IX_ZENDATRA_AmazonMarketplace_Listing_ProductId, false, nameof(AmazonListing.ProductId));
 
-        CreateIndexIfNotExists(nameof(AmazonOrder), IX_ZENDATRA_AmazonMarketplace_Order_AmazonOrderId, true, nameof(AmazonOrder.AmazonOrderId));
-        CreateIndexIfNotExists(nameof(AmazonOrder), IX_ZENDATRA_AmazonMarketplace_Order_OrderId, false, nameof(AmazonOrder.OrderId));
-        CreateIndexIfNotExists(nameof(AmazonOrder), IX_ZENDATRA_AmazonMarketplace_Order_AccountId_TrackingStatusId, false, nameof(AmazonOrder.AccountId), nameof(AmazonOrder.TrackingStatusId));
+        CreateIndexIfNotExists(OrderTableName, IX_ZENDATRA_AmazonMarketplace_Order_AmazonOrderId, true, nameof(AmazonOrder.AmazonOrderId));
+        CreateIndexIfNotExists(OrderTableName, IX_ZENDATRA_AmazonMarketplace_Order_OrderId, false, nameof(AmazonOrder.OrderId));
+        CreateIndexIfNotExists(OrderTableName, IX_ZENDATRA_AmazonMarketplace_Order_AccountId_TrackingStatusId, false, nameof(AmazonOrder.AccountId), nameof(AmazonOrder.TrackingStatusId));
 
-        CreateIndexIfNotExists(nameof(AmazonOrderItem), IX_ZENDATRA_AmazonMarketplace_OrderItem_AmazonOrderId, false, nameof(AmazonOrderItem.AmazonOrderId));
-        CreateIndexIfNotExists(nameof(AmazonOrderItem), IX_ZENDATRA_AmazonMarketplace_OrderItem_OrderItemId, false, nameof(AmazonOrderItem.OrderItemId));
+        CreateIndexIfNotExists(OrderItemTableName, IX_ZENDATRA_AmazonMarketplace_OrderItem_AmazonOrderId, false, nameof(AmazonOrderItem.AmazonOrderId));
+        CreateIndexIfNotExists(OrderItemTableName, IX_ZENDATRA_AmazonMarketplace_OrderItem_OrderItemId, false, nameof(AmazonOrderItem.OrderItemId));
 
-        if(!Schema.Table(nameof(AmazonLog)).Index(IX_ZENDATRA_AmazonMarketplace_Log_CreatedOnUtc).Exists())
-            Create.Index(IX_ZENDATRA_AmazonMarketplace_Log_CreatedOnUtc).OnTable(nameof(AmazonLog)).OnColumn(nameof(AmazonLog.CreatedOnUtc)).Descending().WithOptions().NonClustered();
-        CreateIndexIfNotExists(nameof(AmazonLog), IX_ZENDATRA_AmazonMarketplace_Log_OrderId, false, nameof(AmazonLog.OrderId));
-        CreateIndexIfNotExists(nameof(AmazonLog), IX_ZENDATRA_AmazonMarketplace_Log_ProductId, false, nameof(AmazonLog.ProductId));
+        if(!Schema.Table(LogTableName).Index(IX_ZENDATRA_AmazonMarketplace_Log_CreatedOnUtc).Exists())
+            Create.Index(IX_ZENDATRA_AmazonMarketplace_Log_CreatedOnUtc).OnTable(LogTableName).OnColumn(nameof(AmazonLog.CreatedOnUtc)).Descending().WithOptions().NonClustered();
+        CreateIndexIfNotExists(LogTableName, IX_ZENDATRA_AmazonMarketplace_Log_OrderId, false, nameof(AmazonLog.OrderId));
+        CreateIndexIfNotExists(LogTableName, IX_ZENDATRA_AmazonMarketplace_Log_ProductId, false, nameof(AmazonLog.ProductId));
     }
 
     public override void Down()
     {
         string[] tableNames = [
-            nameof(AmazonAccount),
-            nameof(AmazonCategoryMap),
-            nameof(AmazonListing),
-            nameof(AmazonOrder),
-            nameof(AmazonOrderItem),
-            nameof(AmazonLog)];
+            AccountTableName,
+            CategoryMapTableName,
+            ListingTableName,
+            OrderTableName,
+            OrderItemTableName,
+            LogTableName];
 
         foreach (var tableName in tableNames)
         {
-            if (Schema.Table(tableName).Column(LogTableName).Exists())
+            if (Schema.Table(tableName).Exists())
                 Delete.Table(tableName);
         }
     }

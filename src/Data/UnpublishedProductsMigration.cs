@@ -12,7 +12,7 @@ public class UnpublishedProductsMigration : Migration
     public override void Up()
     {
         const string tableName = "ZENDATRA_AmazonMarketplace_Account";
-        const string columnName = "UnpublishedProducts";
+        const string columnName = "ListUnpublishedProducts";
 
         if (Schema.Table(tableName).Exists() && !Schema.Table(tableName).Column(columnName).Exists())
         {

@@ -16,7 +16,7 @@ public class RouteProvider : IRouteProvider
     public void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder)
     {
         endpointRouteBuilder.MapControllerRoute(AmazonDefaults.ConfigurationRouteName, "Admin/Amazon/Configure",
-            new { controller = "Amazon", action = "Configure", area = AreaNames.ADMIN });
+            new { controller = "AmazonMarketplace", action = "Configure", area = AreaNames.ADMIN });
     }
 
     /// <summary>

@@ -29,22 +29,15 @@ public partial class AmazonListingBuilder
 
         if (attribute.HasMeasures)
         {
-            if ((attribute.ValueType == ProductTypeAttributeInfo.TypeObject ||
-                    attribute.ValueType == ProductTypeAttributeInfo.TypeArray) &&
-                attribute.MeasureParts.All(part => GetProductDimension(part) is not null))
+            if (attribute.MeasureParts.All(part => GetProductDimension(part) is not null))
                 fields.Add(AmazonProductField.Dimensions);
         }
         else if (attribute.HasCurrency)
         {
-            if (attribute.ValueType == ProductTypeAttributeInfo.TypeObject ||
-                attribute.ValueType == ProductTypeAttributeInfo.TypeArray)
-            {
-                fields.Add(AmazonProductField.Price);
-                fields.Add(AmazonProductField.OldPrice);
-            }
+            fields.Add(AmazonProductField.Price);
+            fields.Add(AmazonProductField.OldPrice);
         }
         else if (attribute.HasUnit && !attribute.HasUnitObject &&
-                 attribute.ValueType == ProductTypeAttributeInfo.TypeObject &&
                  (!attribute.Units.Any() ||
                   attribute.Units.Any(unit => AmazonDefaults.WeightUnits.Values.Contains(unit.Value, StringComparer.InvariantCultureIgnoreCase))))
             fields.Add(AmazonProductField.Weight);
@@ -167,17 +160,16 @@ public partial class AmazonListingBuilder
         {
             // Relationship -> variantrelationship -> attribute values of the variation dimensions -> variation theme
 
-            if (isChild)
-            {
-                attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageChild });
-                attributes[AmazonDefaults.ChildParentSkuRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.RelationshipTypeProperty] = AmazonDefaults.ParentageChild });
-            }
-            else if (data.ParentageLevel == AmazonDefaults.ParentageParent)
+            if (data.ParentageLevel == AmazonDefaults.ParentageParent)
             {
                 attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageParent });
+            }
+            else if (isChild)
+            {
+                attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageChild });
                 attributes[AmazonDefaults.ChildParentSkuRelationshipProperty] = new JArray(new JObject
                 {
-                    [AmazonDefaults.RelationshipTypeProperty] = AmazonDefaults.ParentageChild,
+                    [AmazonDefaults.RelationshipTypeProperty] = AmazonDefaults.ChildRelationshipType,
                     [AmazonDefaults.ParentSkuProperty] = data.ParentSku
                 });
 
@@ -211,7 +203,7 @@ public partial class AmazonListingBuilder
                     [AmazonDefaults.MarketplaceProperty] = data.MarketplaceId
                 }));
 
-            if (!isChild)
+            if (data.ParentageLevel != AmazonDefaults.ParentageParent)
             {
                 if (!string.IsNullOrWhiteSpace(data.Gtin))
                     attributes[AmazonDefaults.ExternalProductIdProperty] = new JArray(new JObject
@@ -247,7 +239,7 @@ public partial class AmazonListingBuilder
                     attributes[name] = values.DeepClone();
         }
 
-        if (!isChild)
+        if (data.ParentageLevel != AmazonDefaults.ParentageParent)
         {
             if (data.Price.HasValue)
                 attributes[AmazonDefaults.PurchasableOfferProperty] = PurchasableOffer(data.Price.Value, data.CurrencyCode, data.MarketplaceId);

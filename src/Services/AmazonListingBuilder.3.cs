@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Marketplace.Amazon.Api;
 using MelveVo.Plugin.Marketplace.Amazon.Domain;
+using MelveVo.Plugin.Marketplace.Amazon.Domain.Lookups;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Directory;
@@ -31,6 +32,21 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         {
             //combination gtin takes precedence over the parent product gtin
             return ClassifyGtin(combination?.Gtin) ?? ClassifyGtin(product.Gtin);
+        }
+
+        /// <summary>
+        /// Returns the validated GTIN digits of the listing and their catalog identifier type.
+        /// </summary>
+        /// <param name="account">Amazon account settings.</param>
+        /// <param name="product">The product.</param>
+        /// <param name="combination">Selected combination.</param>
+        /// <param name="gtinType">The catalog identifier type, or <c>null</c>.</param>
+        /// <returns>The GTIN digits or <c>null</c>.</returns>
+        public virtual string GetEffectiveGtin(AmazonAccount account, Product product, ProductAttributeCombination combination, out GtinType? gtinType)
+        {
+            var gtin = product is null ? null : GetGtin(product, combination)?.Value;
+            gtinType = gtin?.Length switch { 12 => GtinType.Upc, 13 => GtinType.Ean, 8 or 14 => GtinType.Gtin, _ => null };
+            return gtin;
         }
 
         #endregion
@@ -300,7 +316,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// <returns>Bullet points.</returns>
         public virtual IList<string> GetBulletPoints(string shortDescription)
         {
-            return StripHtml(shortDescription, decodeLineBreaks: true)
+            return StripHtml(shortDescription, keepLines: true)
                 .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                 .Select(line => line.TrimStart('-', '*', '•', ' '))
                 .Where(line => line.Length > 0)
@@ -359,6 +375,21 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 
             await PrepareOfferAsync(data, context);
             return data;
+        }
+
+        /// <summary>
+        /// Sets the offer price and quantity of the listing data; a missing price is a warning.
+        /// </summary>
+        /// <param name="data">Listing data.</param>
+        /// <param name="context">Listing context.</param>
+        protected virtual async Task PrepareOfferAsync(AmazonListingData data, AmazonListingContext context)
+        {
+            var (price, priceError) = await GetPriceAsync(context.Account, context.Marketplace, context.Product, context.Combination);
+            data.Price = price;
+            if (!string.IsNullOrEmpty(priceError))
+                data.Warnings.Add(priceError);
+
+            data.Quantity = await GetQuantityAsync(context.Account, context.Product, context.Combination, context.Listing.CombinationId > 0);
         }
 
         #endregion

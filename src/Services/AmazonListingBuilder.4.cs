@@ -24,7 +24,7 @@ public partial class AmazonListingBuilder
         return name?.Trim() ?? string.Empty;
     }
 
-    private async Task<(List<(string, string)>, string, string, string)> GetFieldValuesAsync(AmazonListingContext context, ProductTypeAttributeInfo attribute, AmazonProductField field)
+    private async Task<(List<(string RawValue, string DisplayText)> Values, string Unit, string Source, string Warning)> GetProductFieldValuesAsync(AmazonListingContext context, ProductTypeAttributeInfo attribute, AmazonProductField field)
     {
         var product = context.Product;
         var currencyCode = context.Marketplace.CurrencyCode;

@@ -12,7 +12,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services;
 
 public partial class AmazonListingBuilder
 {
-    private async Task<AmazonListingData> BuildDataAndSourcesAsync(AmazonListingContext context)
+    public virtual async Task<AmazonListingData> PrepareListingDataAsync(AmazonListingContext context)
     {
         var account = context.Account;
         var product = context.Product;
@@ -34,17 +34,17 @@ public partial class AmazonListingBuilder
         data.ItemName = (await _localizationService.GetLocalizedAsync(product, p => p.Name, languageId))?.Trim();
         data.BrowseNodeId = context.BrowseNodeId;
 
-        data.Sources["Condition"] = $"Constant {data.ConditionType}, the account's configured condition type";
+        data.Sources[AmazonDefaults.ConditionTypeProperty] = $"Constant {data.ConditionType}, the account's configured condition type";
 
         if (!string.IsNullOrWhiteSpace(data.ItemName))
-            data.Sources["Product name"] = "Localised product name";
+            data.Sources[AmazonDefaults.ItemNameProperty] = "Localised product name";
 
-        var brand = await GetBrandAsync(product, languageId);
+        var brand = await GetManufacturerNameAsync(product, languageId);
         data.Brand = brand;
         data.Manufacturer = brand;
 
         if (!string.IsNullOrWhiteSpace(brand))
-            data.Sources["Brand"] = data.Sources["Manufacturer"] = "Product manufacturer";
+            data.Sources[AmazonDefaults.BrandProperty] = data.Sources[AmazonDefaults.ManufacturerProperty] = "Product manufacturer";
 
         if (account.IncludeDescription)
         {
@@ -63,12 +63,12 @@ public partial class AmazonListingBuilder
             data.BulletPoints = GetBulletPoints(shortDescription);
 
             if (!string.IsNullOrWhiteSpace(data.Description))
-                data.Sources["Product description"] = useFullDescription
+                data.Sources[AmazonDefaults.ProductDescriptionProperty] = useFullDescription
                     ? $"Localised full description, stripped of HTML and limited to {AmazonDefaults.MaxDescriptionLength} characters"
                     : $"Localised short description, stripped of HTML and limited to {AmazonDefaults.MaxDescriptionLength} characters";
 
             if (data.BulletPoints.Any())
-                data.Sources["Bullet points"] = $"Up to {AmazonDefaults.MaxBulletPoints} lines from the description's bulleted list, each up to {AmazonDefaults.MaxBulletPointLength} characters";
+                data.Sources[AmazonDefaults.BulletPointProperty] = $"Up to {AmazonDefaults.MaxBulletPoints} lines from the description's bulleted list, each up to {AmazonDefaults.MaxBulletPointLength} characters";
         }
 
         if (account.IncludeImages)
@@ -79,7 +79,7 @@ public partial class AmazonListingBuilder
             data.OtherImageUrls = otherImageUrls;
 
             if (!string.IsNullOrWhiteSpace(mainImageUrl))
-                data.Sources["Main image"] = context.Combination is not null ? "The combination's image, falling back to the product's first picture" : "The product's first picture";
+                data.Sources[AmazonDefaults.MainProductImageProperty] = context.Combination is not null ? "The combination's image, falling back to the product's first picture" : "The product's first picture";
 
             // Only as many other images get a source as there are slots.
             for (var i = 1; i <= Math.Min(otherImageUrls.Count, AmazonDefaults.MaxOtherImages); i++)
@@ -91,7 +91,7 @@ public partial class AmazonListingBuilder
 
         if (listing.IsParent)
         {
-            data.ParentageLevel = AmazonDefaults.ParentRelationshipType;
+            data.ParentageLevel = AmazonDefaults.ParentageParent;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);
 
@@ -105,7 +105,7 @@ public partial class AmazonListingBuilder
 
         if (listing.CombinationId > 0)
         {
-            data.ParentageLevel = AmazonDefaults.ChildRelationshipType;
+            data.ParentageLevel = AmazonDefaults.ParentageChild;
             data.ParentSku = context.ParentSku;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);
@@ -125,9 +125,9 @@ public partial class AmazonListingBuilder
         if (gtin is not null)
         {
             data.Gtin = gtin.Value.Item1;
-            data.GtinType = gtin.Value.Item3;
+            data.GtinType = gtin.Value.Item2;
 
-            data.Sources["external_product_id"] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Item3.ToUpperInvariant()}, sanitized of non-numeric characters";
+            data.Sources["external_product_id"] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Item2.ToUpperInvariant()}, sanitized of non-numeric characters";
         }
         else
         {

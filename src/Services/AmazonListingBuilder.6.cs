@@ -18,7 +18,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// <summary>
         /// Adds the attribute values mapped for the listing's product type to the listing data.
         /// </summary>
-        private async Task AddMappedAttributesAsync(AmazonListingData data, AmazonListingContext context)
+        private async Task PrepareMappedAttributesAsync(AmazonListingContext context, AmazonListingData data)
         {
             var mapping = await _attributeMapService.GetMappingAsync(context.Account.Id, data.ProductType);
             if (mapping == null)
@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                     continue;
                 }
 
-                if (data.ParentageLevel == AmazonParentageLevel.Parent
+                if (data.ParentageLevel == AmazonDefaults.ParentageParent
                     && map.ProductField is AmazonProductField.Price or AmazonProductField.OldPrice)
                 {
                     data.MappingNotes.Add($"{amazonAttribute.Name} is not exported for a variation parent.");
@@ -246,10 +246,10 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 }
             }
 
-            if (data.ParentageLevel != AmazonParentageLevel.Parent)
+            if (data.ParentageLevel != AmazonDefaults.ParentageParent)
             {
                 var unmapped = mapping.Attributes.Values
-                    .Where(attribute => attribute.Required && !data.MappedAttributes.ContainsKey(attribute.Name))
+                    .Where(attribute => attribute.IsRequired && !data.MappedAttributes.ContainsKey(attribute.Name))
                     .Select(attribute => attribute.Name)
                     .ToList();
                 if (unmapped.Any())

@@ -175,6 +175,39 @@ public partial class AmazonListingBuilder
     }
 
     /// <summary>
+    /// The score of a catalog candidate that no ASIN match rule contradicts.
+    /// </summary>
+    public const int ExactRuleScore = 100;
+
+    /// <summary>
+    /// Scores a catalog candidate against the ASIN match rules: ExactRuleScore plus one for each rule
+    /// whose values the candidate has, less ExactRuleScore for each rule whose values it lacks.
+    /// </summary>
+    public static int ScoreCandidate(AmazonAccount account, CatalogItem item, IList<(string Name, IList<string> Values, bool SplitByLine)> rules)
+    {
+        var score = ExactRuleScore;
+        foreach (var rule in rules)
+        {
+            var values = rule.Values.SelectMany(value => rule.SplitByLine ? value.Split('\n') : [value])
+                .Select(value => value.Trim()).Where(value => value.Length > 0).ToList();
+            if (values.Any())
+                score += AmazonManager.GetCatalogValues(account, item, rule.Name)
+                    .Any(found => values.Any(value => AmazonManager.IsSameValue(found, value))) ? 1 : -ExactRuleScore;
+        }
+
+        return score;
+    }
+
+    /// <summary>
+    /// Cuts a text to the maximum length.
+    /// </summary>
+    public static string Truncate(string text, int maxLength) =>
+        text?.Length > maxLength ? text[..maxLength] : text;
+
+    [GeneratedRegex(@"\d+(?:[.,]\d+)?")]
+    private static partial Regex NumberRegex();
+
+    /// <summary>
     /// Converts a storefront attribute name into the lowercase underscore token
     /// Amazon uses inside variation themes ("Color" -> "color"). Unknown names
     /// fall back to a normalized variant so a new attribute still produces

@@ -51,8 +51,8 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
             return new[]
             {
                 (int)AmazonListingStatus.Submitted,
-                (int)AmazonListingStatus.Listed,
-                (int)AmazonListingStatus.Live
+                (int)AmazonListingStatus.Active,
+                (int)AmazonListingStatus.Inactive
             };
         }
 
@@ -327,7 +327,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// is older than <paramref name="checkedBeforeUtc"/> or missing.
         /// </summary>
         /// <param name="accountId">Account identifier.</param>
-        /// <param name="checkedBeforeUtc">Listed or live listings checked before this instant are returned.</param>
+        /// <param name="checkedBeforeUtc">Active or inactive listings checked before this instant are returned.</param>
         /// <param name="maxCount">Maximum number of listings.</param>
         /// <returns>Listings.</returns>
         public virtual async Task<IList<AmazonListing>> GetListingsToRefreshAsync(int accountId, DateTime checkedBeforeUtc, int maxCount)
@@ -335,7 +335,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
             return await _listingRepository.Table
                 .Where(listing => listing.AccountId == accountId
                     && (listing.StatusId == (int)AmazonListingStatus.Submitted
-                        || ((listing.StatusId == (int)AmazonListingStatus.Listed || listing.StatusId == (int)AmazonListingStatus.Live)
+                        || ((listing.StatusId == (int)AmazonListingStatus.Active || listing.StatusId == (int)AmazonListingStatus.Inactive)
                             && (listing.LastStatusCheckUtc == null || listing.LastStatusCheckUtc < checkedBeforeUtc))))
                 .OrderBy(listing => listing.LastStatusCheckUtc)
                 .ThenBy(listing => listing.Id)

@@ -45,7 +45,7 @@ public partial class AmazonManager
 
         foreach (var amazonItem in amazonItems)
         {
-            var (product, combination) = await FindOrderItemProductAsync(account, amazonItem);
+            var (product, combination) = await FindProductForSpOrderItemAsync(account, amazonItem);
             if (product is null)
             {
                 return await SaveOrderRecordAsync(account, record, amazonOrder, AmazonOrderImportStatus.ProductNotFound, 0,
@@ -83,7 +83,7 @@ public partial class AmazonManager
         var currencyRate = customerCurrency is not null && customerCurrency.Rate > 0
             ? customerCurrency.Rate / primaryCurrency.Rate
             : 1;
-        decimal ConvertAmount(decimal value) => Math.Round(value * currencyRate, 2);
+        decimal ConvertAmount(decimal value) => Math.Round(value / currencyRate, 2);
         var subTotalInclTax = decimal.Zero;
         var subTotalExclTax = decimal.Zero;
         var shippingInclTax = decimal.Zero;
@@ -180,8 +180,8 @@ public partial class AmazonManager
         await _orderService.UpdateOrderAsync(order);
         var trackingStatus = isFba || shippingStatus == ShippingStatus.Shipped || orderStatus == OrderStatus.Cancelled
             ? AmazonTrackingStatus.Skipped
-            : AmazonTrackingStatus.Pending;
-        record = await SaveOrderRecordAsync(account, record, amazonOrder, AmazonOrderImportStatus.Imported, order.Id, trackingStatus);
+            : AmazonTrackingStatus.WaitingForShipment;
+        record = await SaveOrderRecordAsync(account, record, amazonOrder, AmazonOrderImportStatus.Imported, order.Id, trackingStatus, null);
         var note = $"{AmazonDefaults.OrderNoteTitle} {amazonOrderId}. {marketplace.CountryName} ({AmazonDefaults.MarketplacePrefix} #{marketplace.Id}). {AmazonDefaults.FulfillmentChannelPrefix} {amazonOrder.FulfillmentChannel}" +
             (customerCurrency is null ? $" {AmazonDefaults.CurrencyNotFoundPrefix} {currencyCode}{AmazonDefaults.NotFoundSuffix}" : string.Empty);
         await _orderService.InsertOrderNoteAsync(new OrderNote

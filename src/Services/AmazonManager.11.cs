@@ -85,18 +85,18 @@ public partial class AmazonManager
                         {
                             await _orderProcessingService.CancelOrderAsync(order, true);
                             await AddOrderNoteAsync(order.Id, "Order was canceled on Amazon and canceled by the plugin in nopCommerce.");
-                            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Information, $"Amazon order {record.AmazonOrderId} was marked as canceled on nopCommerce Order {order.CustomOrderNumber}.", orderId: order.Id, amazonOrderId: record.AmazonOrderId);
+                            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Information, $"Amazon order {record.AmazonOrderId} was marked as canceled on nopCommerce Order {order.CustomOrderNumber}.", orderId: order.Id, sku: record.AmazonOrderId);
                         }
                         catch (Exception exception)
                         {
                             await AddOrderNoteAsync(order.Id, "Unable to cancel automatically. Reason: " + exception.Message);
-                            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {record.AmazonOrderId} could not be canceled for nopCommerce Order {order.CustomOrderNumber}: {exception.Message}", exception.ToString(), order.Id, amazonOrderId: record.AmazonOrderId);
+                            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {record.AmazonOrderId} could not be canceled for nopCommerce Order {order.CustomOrderNumber}: {exception.Message}", exception.ToString(), order.Id, sku: record.AmazonOrderId);
                         }
                     }
                     else
                     {
                         await AddOrderNoteAsync(order.Id, "This order status was set as cancelled in Amazon.");
-                        await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {record.AmazonOrderId} for nopCommerce Order {order.CustomOrderNumber} is not cancellable.", orderId: order.Id, amazonOrderId: record.AmazonOrderId);
+                        await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {record.AmazonOrderId} for nopCommerce Order {order.CustomOrderNumber} is not cancellable.", orderId: order.Id, sku: record.AmazonOrderId);
                     }
                 }
                 break;
@@ -110,7 +110,7 @@ public partial class AmazonManager
         await AddOrderNoteAsync(order.Id, $"Order status from {previousStatus} is now {amazonOrder.OrderStatus}.");
         await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Information,
             $"Amazon order {record.AmazonOrderId} updated to {amazonOrder.OrderStatus}; nopCommerce Order {order.CustomOrderNumber} statuses Order={order.OrderStatus}, Payment={order.PaymentStatus}, Shipping={order.ShippingStatus}.",
-            orderId: order.Id, amazonOrderId: record.AmazonOrderId);
+            orderId: order.Id, sku: record.AmazonOrderId);
     }
 
     protected virtual async Task<bool> ImportOrderAsync(AmazonAccount account, AmazonMarketplaceInfo marketplace, SpOrder amazonOrder, AmazonOrder record, AmazonRunResult result)
@@ -118,7 +118,7 @@ public partial class AmazonManager
         if (string.IsNullOrWhiteSpace(amazonOrder.AmazonOrderId))
             return false;
 
-        if (AmazonDefaults.NotImportedOrderStatuses.Contains(amazonOrder.OrderStatus, StringComparer.InvariantCultureIgnoreCase))
+        if (record?.ImportStatus != AmazonOrderImportStatus.Imported && AmazonDefaults.NotImportedOrderStatuses.Contains(amazonOrder.OrderStatus, StringComparer.InvariantCultureIgnoreCase))
             return false;
 
         result.Processed++;
@@ -157,9 +157,9 @@ public partial class AmazonManager
             }
 
             record = await CreateOrderAsync(account, marketplace, amazonOrder, record);
-            if (record.ImportStatus == AmazonOrderImportStatus.Skipped)
+            if (record.ImportStatus is AmazonOrderImportStatus.Skipped or AmazonOrderImportStatus.ProductNotFound)
             {
-                await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Warning, $"Amazon order {record.AmazonOrderId} was skipped. {record.LastError}", amazonOrderId: record.AmazonOrderId);
+                await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Warning, $"Amazon order {record.AmazonOrderId} was skipped. {record.LastError}", sku: record.AmazonOrderId);
                 result.Skipped++;
                 return false;
             }
@@ -175,12 +175,12 @@ public partial class AmazonManager
             {
                 current.LastError = CommonHelper.EnsureMaximumLength("Retryable import error: " + exception.Message, 4000);
                 await _amazonOrderService.UpdateAsync(current);
-                await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {amazonOrder.AmazonOrderId} failed: {exception.Message}", exception.ToString(), current.OrderId, amazonOrderId: amazonOrder.AmazonOrderId);
+                await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {amazonOrder.AmazonOrderId} failed: {exception.Message}", exception.ToString(), current.OrderId, sku: amazonOrder.AmazonOrderId);
                 return false;
             }
 
             await SaveOrderRecordAsync(account, current, amazonOrder, AmazonOrderImportStatus.Failed, 0, AmazonTrackingStatus.NotRequired, exception.Message);
-            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {amazonOrder.AmazonOrderId} failed: {exception.Message}", exception.ToString(), amazonOrderId: amazonOrder.AmazonOrderId);
+            await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Error, $"Amazon order {amazonOrder.AmazonOrderId} failed: {exception.Message}", exception.ToString(), sku: amazonOrder.AmazonOrderId);
             return true;
         }
     }

@@ -226,7 +226,7 @@ public partial class AmazonManager
             preview.ValidationError = validation.Error;
             await _logService.LogAsync(account, AmazonLogType.ValidationListingsItemsSchema, AmazonLogLevel.Error,
                 $"ValidationListingsItemsSchema for listing {listing.Sku} failed ({productType}): {validation.Error}",
-                FormatListingDiagnostics(preview.Data) + validation.FormatDetails(), productId: product.Id, listingSku: listing.Sku);
+                FormatListingDiagnostics(preview.Data) + validation.FormatDetails(), productId: product.Id, sku: listing.Sku);
 
             return preview;
         }
@@ -239,7 +239,7 @@ public partial class AmazonManager
             validationIssueCount > 0 ? AmazonLogLevel.Warning : AmazonLogLevel.Info,
             $"ValidationListingsItemsSchema for listing {listing.Sku} completed ({productType}): {preview.ValidationStatus}, {preview.ValidationIssues.Count} issue(s)." +
                 (validationIssueCount > 0 ? " First issue: " + FormatFirstError(preview.ValidationIssues): string.Empty),
-            FormatListingDiagnostics(preview.Data) + validation.FormatDetails(), productId: product.Id, listingSku: listing.Sku);
+            FormatListingDiagnostics(preview.Data) + validation.FormatDetails(), productId: product.Id, sku: listing.Sku);
 
         return preview;
     }

@@ -77,14 +77,14 @@ public partial class AmazonManager
         return result;
     }
 
-    private static readonly SemaphoreSlim _syncLock = new(1, 1);
-    private static readonly SemaphoreSlim _variationSyncLock = new(1, 1);
-    private static readonly ConcurrentDictionary<int, bool> _forceRelinkRequested = new();
-    private static readonly SemaphoreSlim _productLookupLock = new(1, 1);
-    private static readonly ConcurrentDictionary<int, DateTime> _productLookupUntil = new();
+    private static readonly SemaphoreSlim a = new(1, 1);
+    private static readonly SemaphoreSlim b = new(1, 1);
+    private static readonly ConcurrentDictionary<int, bool> c = new();
+    private static readonly SemaphoreSlim d = new(1, 1);
+    private static readonly ConcurrentDictionary<int, DateTime> _currencyErrorLoggedDates = new();
     private static readonly SemaphoreSlim _jobLock = new(1, 1);
     
-    private async Task ClearCustomerPiiAsync(int? addressId)
+    private async Task ErasePiiAddressAsync(int? addressId)
     {
         if (addressId is not > 0)
             return;
@@ -104,7 +104,7 @@ public partial class AmazonManager
         await _addressService.UpdateAddressAsync(address);
     }
 
-    internal static string FormatJsonValue(JToken? token)
+    internal static string GetTokenString(JToken? token)
     {
         return token switch
         {
@@ -115,7 +115,7 @@ public partial class AmazonManager
         };
     }
 
-    internal static string JoinValues(IList<string> values) => values.Any() ? string.Join(", ", values) : "-";
+    internal static string FormatRuleValues(IList<string> values) => values.Any() ? string.Join(", ", values) : "-";
 
     private static decimal ConvertAmount(decimal amount, ref ExchangeInfo exchange) => Math.Round(amount / exchange.currencyRate, 4);
 }

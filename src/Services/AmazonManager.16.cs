@@ -185,9 +185,26 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                         AmazonLogLevel.Information,
                         $"'{sellerSku}' Seller SKU, '{asin}' ASIN was mapped to new product '{name}'",
                         productId: product.Id,
-                        entityId: sellerSku);
+                        sku: sellerSku);
                     return (product, null);
             }
+        }
+
+        /// <summary>
+        /// Gets the valid shop product (and combination) that a stored listing points at; (null, null) when there is none.
+        /// </summary>
+        protected virtual async Task<(Product, ProductAttributeCombination)> TryResolveExistingProductForSpListingAsync(AmazonListing listing)
+        {
+            if (listing is null || listing.IsParent)
+                return (null, null);
+
+            var product = await _productService.GetProductByIdAsync(listing.ProductId);
+            if (!IsValidOrderProduct(product))
+                return (null, null);
+
+            return (product, listing.CombinationId > 0
+                ? await _productAttributeService.GetProductAttributeCombinationByIdAsync(listing.CombinationId)
+                : null);
         }
     }
 }

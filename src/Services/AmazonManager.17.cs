@@ -21,7 +21,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 {
     public partial class AmazonManager
     {
-        public async Task<IList<(string DropdownValue, IList<string> AttributeValues, bool SplitByLine)>> GetOptionalAttributeValuesAsync(
+        public async Task<IList<(string Name, IList<string> Values, bool SplitByLine)>> GetAsinMatchRulesAsync(
             Product product)
         {
             var settings = await LoadSettingsAsync();
@@ -34,17 +34,17 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 specificationValues = new Dictionary<string, IList<string>>();
 
             var attributeGroups = asinMatchAttributePairs
-                .Where(pair => !string.IsNullOrWhiteSpace(pair.dropdownValue))
-                .GroupBy(pair => pair.dropdownValue)
+                .Where(pair => !string.IsNullOrWhiteSpace(pair.amazonIdentifierTypeId))
+                .GroupBy(pair => pair.amazonIdentifierTypeId)
                 .ToDictionary(
                     group => group.Key,
                     group => (IList<string>)group
-                        .SelectMany(pair => (specificationValues.TryGetValue(pair.specificationAttribute, out var values) ? values : null)
+                        .SelectMany(pair => (specificationValues.TryGetValue(pair.attribute, out var values) ? values : null)
                             ?? new List<string> { string.Empty })
                         .Where(value => !string.IsNullOrWhiteSpace(value))
                         .ToList());
 
-            var result = new List<(string DropdownValue, IList<string> AttributeValues, bool SplitByLine)>();
+            var result = new List<(string Name, IList<string> Values, bool SplitByLine)>();
 
             foreach (var packQuantityAttribute in AmazonDefaults.PackQuantityAttributes)
             {

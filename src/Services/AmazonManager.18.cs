@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// Sends changed prices and quantities of the listings to Amazon
         /// </summary>
         /// <returns>The <see cref="Task"/> that represents the asynchronous operation</returns>
-        public async Task ProcessPriceQuantityAsync(AmazonAccount account, IList<AmazonListing> listings, int maxUpdates, bool force, AmazonRunResult result)
+        public async Task SyncAccountPriceQuantityAsync(AmazonAccount account, IList<AmazonListing> listings, int maxUpdates, bool force, AmazonRunResult result)
         {
             var marketplace = AmazonAccountService.GetMarketplace(account);
             var handlingDays = account.HandlingDays > 0 ? account.HandlingDays : AmazonDefaults.DefaultHandlingDays;

@@ -7,7 +7,7 @@ public partial class AmazonManager
 {
 	#region Methods
 
-	public async Task<(string storeName, string validationError, string validationWarning)> GetMarketplaceAccountDetailsAsync(AmazonAccount account)
+	public async Task<(string storeName, string validationError, string validationWarning)> TestConnectionAsync(AmazonAccount account)
 	{
 		ArgumentNullException.ThrowIfNull(account);
 
@@ -45,7 +45,7 @@ public partial class AmazonManager
 			? $"{AmazonResources.LACMSG_SuspendedListingsWarningPrefix}{marketplace.DisplayName}{AmazonResources.LACMSG_SuspendedListingsWarningSuffix}"
 			: null;
 
-		var productTypesResponse = await _amazonHttpClient.SearchProductTypesAsync(account, "*");
+		var productTypesResponse = await _amazonHttpClient.SearchProductTypesAsync(account, "*", null);
 		if (!productTypesResponse.IsSuccess)
 		{
 			warning = $"{warning}{AmazonResources.LACMSG_ProductTypesValidationWarning}{productTypesResponse.Error}";

@@ -218,7 +218,7 @@ public partial class AmazonManager
 
     protected async Task<IList<AmazonAccount>> GetActiveAccountsAsync(int? accountId = null, Func<AmazonAccount, bool> predicate = null)
     {
-        var accounts = (await _accountService.GetAllAccountsAsync(onlyActive: true))
+        var accounts = (await _accountService.GetAllAccountsAsync(activeOnly: true))
             .Where(account => !(accountId > 0) || account.Id == accountId.Value);
         return accounts.Where(account => predicate == null || predicate(account)).ToList();
     }

@@ -19,7 +19,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services;
 
 public partial class AmazonManager
 {
-    public async Task RunPendingListingsAsync(IList<AmazonListing> listings, AmazonAccount account, AmazonRunResult result, bool force = false)
+    public async Task UploadListingRowsAsync(AmazonAccount account, IList<AmazonListing> listings, bool force, AmazonRunResult result)
     {
         if (!listings.Any()) return;
 

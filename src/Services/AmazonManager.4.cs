@@ -213,6 +213,11 @@ public partial class AmazonManager
     #region Mapping parsing
 
     /// <summary>
+    /// The property path taken when an attribute reference names no property.
+    /// </summary>
+    protected const string EmptyReference = "value";
+
+    /// <summary>
     /// Splits an attribute reference into a pair of the prefix and the property name.
     /// </summary>
     public static (string prefixTypeId, string property) ParseAmazonAttribute(string attribute)
@@ -283,7 +288,7 @@ public partial class AmazonManager
     /// <summary>
     /// Compares two values, using a numeric comparison when both are numbers.
     /// </summary>
-    protected static bool IsSameValue(string first, string second)
+    internal static bool IsSameValue(string first, string second)
     {
         first = first?.Trim() ?? string.Empty;
         second = second?.Trim() ?? string.Empty;

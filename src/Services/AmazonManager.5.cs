@@ -12,7 +12,7 @@ public partial class AmazonManager
     /// Extracts catalog values from the item's attribute structure for the account's marketplace
     /// and returns the flat values for the given attribute path.
     /// </summary>
-    protected static IList<string> GetCatalogValues(AmazonAccount account, CatalogItem item, string attribute)
+    internal static IList<string> GetCatalogValues(AmazonAccount account, CatalogItem item, string attribute)
     {
         (var group, string path) = ParseAmazonAttribute(attribute);
         if (string.IsNullOrEmpty(group) || item?.Attributes?[group] is not JArray rows)

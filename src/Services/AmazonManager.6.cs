@@ -93,7 +93,7 @@ public partial class AmazonManager
                     //search request which failed
                     if (searchErrors.TryGetValue(gtin.Value.Value, out var searchError))
                     {
-                        await FailListingAsync(account, listing, searchError);
+                        await FailListingAsync(account, listing, searchError, null, null);
                         return false;
                     }
 

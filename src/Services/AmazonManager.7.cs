@@ -1,7 +1,5 @@
 using MelveVo.Plugin.Marketplace.Amazon.Api;
-using MelveVo.Plugin.Marketplace.Amazon.Configuration;
 using MelveVo.Plugin.Marketplace.Amazon.Domain;
-using MelveVo.Plugin.Marketplace.Amazon.Mappers;
 using Nop.Core;
 using Nop.Services.Catalog;
 

@@ -189,7 +189,7 @@ public partial class AmazonManager
     public virtual async Task<AmazonRunResult> SendTrackingAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new AmazonRunResult();
-        if (!await f.WaitAsync(waitForRun
+        if (!await _jobLock.WaitAsync(waitForRun
                 ? AmazonDefaults.ManualRunWait
                 : TimeSpan.Zero))
         {
@@ -247,7 +247,7 @@ public partial class AmazonManager
         }
         finally
         {
-            f.Release();
+            _jobLock.Release();
         }
 
         return result;

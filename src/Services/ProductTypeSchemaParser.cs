@@ -15,7 +15,7 @@ public static class ProductTypeSchemaParser
 {
     #region Static Fields
 
-    private static readonly string[] HashtableSkippedProperties = ["languageTag", "marketplaceId"];
+    private static readonly string[] HashtableSkippedProperties = ["language_tag", "marketplace_id"];
     private static readonly string[] HashtableGroupPriority = ["recommended", "required", "optional", "hadmin"];
 
     #endregion
@@ -184,7 +184,7 @@ public static class ProductTypeSchemaParser
         info.AllowedValues = ExtractValues(schemas, out var hasOther);
         info.AllowsOtherValues = hasOther;
 
-        if (info.ValueType == "string")
+        if (info.ValueType == "boolean")
         {
             if (!info.AllowedValues.Any())
             {
@@ -203,8 +203,8 @@ public static class ProductTypeSchemaParser
         JObject itemProperties,
         JObject root)
     {
-        info.HasLanguageTag = itemProperties["languageTag"] is not null;
-        info.HasMarketplaceId = itemProperties["marketplaceId"] is not null;
+        info.HasLanguageTag = itemProperties["language_tag"] is not null;
+        info.HasMarketplaceId = itemProperties["marketplace_id"] is not null;
         info.HasCurrency = itemProperties["currency"] is not null;
 
         var requiredNames = (items["required"] as JArray ?? [])
@@ -220,16 +220,16 @@ public static class ProductTypeSchemaParser
             skippedNames.Add("currency");
 
         var hasValue = itemProperties["value"] is not null;
-        var hasValueWithTax = itemProperties["valueWithTax"] is not null;
+        var hasValueWithTax = itemProperties["value_with_tax"] is not null;
 
         if (hasValue && hasValueWithTax)
-            info.ValuePart = (NameIsRequired("value") && !NameIsRequired("valueWithTax")) ? "value" :
-                (NameIsRequired("valueWithTax") && !NameIsRequired("value")) ? "valueWithTax" :
-                info.HasCurrency ? "valueWithTax" : "value";
+            info.ValuePart = (NameIsRequired("value") && !NameIsRequired("value_with_tax")) ? "value" :
+                (NameIsRequired("value_with_tax") && !NameIsRequired("value")) ? "value_with_tax" :
+                info.HasCurrency ? "value_with_tax" : "value";
         else if (hasValue)
             info.ValuePart = "value";
         else if (hasValueWithTax)
-            info.ValuePart = "valueWithTax";
+            info.ValuePart = "value_with_tax";
 
         var measureCandidates = new List<(string Name, JObject Properties)>();
         var unitCandidates = new List<(string Name, JObject Properties)>();
@@ -238,7 +238,7 @@ public static class ProductTypeSchemaParser
             if (skippedNames.Contains(property.Name))
                 continue;
 
-            if (property.Name is "value" or "valueWithTax" or "unit")
+            if (property.Name is "value" or "value_with_tax" or "unit")
                 continue;
 
             if (ResolveReference(property.Value, root) is not JObject propertySchema)
@@ -277,7 +277,7 @@ public static class ProductTypeSchemaParser
                 {
                     info.HasUnit = true;
                     info.UnitPart = chosenUnit.Name;
-                    info.UnitHasLanguageTag = chosenUnit.Properties["languageTag"] is not null;
+                    info.UnitHasLanguageTag = chosenUnit.Properties["language_tag"] is not null;
                     info.Units = ExtractValues(
                         ComposeSchemas(chosenUnit.Properties["value"]!, root),
                         out var _);

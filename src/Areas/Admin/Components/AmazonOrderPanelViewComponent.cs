@@ -96,6 +96,6 @@ public class AmazonOrderPanelViewComponent : NopViewComponent
             await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(),
                 AmazonDefaults.HideOrderBlock);
 
-        return View("~/Plugins/MelveVo.Marketplace.Amazon/Areas/Admin/Views/Order/_OrderPanel.cshtml", model);
+        return View("~/Plugins/MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/Order/_OrderPanel.cshtml", model);
     }
 }

@@ -205,11 +205,11 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
         }
 
         model.CurrencyCode = AmazonAccountService.GetMarketplace(account)?.CurrencyCode;
-        var (storeDimensionUnit, dimensionUnitError) = await _listingBuilder.GetDimensionUnitAsync();
-        model.DimensionUnit = dimensionUnitError ?? string.Format(await GetTextAsync("Unit"), storeDimensionUnit);
+        var (storeDimensionUnit, _) = await _listingBuilder.GetDimensionUnitAsync();
+        model.DimensionUnit = string.Format(await GetTextAsync("Unit"), storeDimensionUnit);
 
-        var (storeWeightUnit, weightUnitError) = await _listingBuilder.GetWeightUnitAsync();
-        model.WeightUnit = weightUnitError ?? string.Format(await GetTextAsync("Unit"), storeWeightUnit);
+        var (storeWeightUnit, _) = await _listingBuilder.GetWeightUnitAsync();
+        model.WeightUnit = string.Format(await GetTextAsync("Unit"), storeWeightUnit);
         var savedMaps = await _attributeMapService.GetAttributeMapsAsync(account.Id, model.ProductType);
         var maps = savedMaps
             .GroupBy(item => item.Item1.AmazonAttribute, StringComparer.InvariantCultureIgnoreCase)
@@ -423,7 +423,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
             if (string.Equals(row.Source, FixedSourceValue, StringComparison.InvariantCultureIgnoreCase))
             {
                 var fixedValueError = attribute.HasMeasures ? AmazonListingBuilder.ParseMeasures(attribute, row.FixedValue).Error :
-                    AmazonListingBuilder.ConvertMappedValue(attribute, row.FixedValue).Error;
+                    AmazonListingBuilder.ConvertMappedValue(attribute, row.FixedValue).SkipReason;
                 if (string.IsNullOrWhiteSpace(row.FixedValue))
                     fixedValueError = await GetTextAsync("Save.EmptyFixedValue");
 

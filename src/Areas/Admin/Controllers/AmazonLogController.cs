@@ -75,7 +75,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Controllers
 
             //prepare available accounts
             searchModel.AvailableAccounts.Add(new SelectListItem(allText, string.Empty));
-            var accounts = await _accountService.GetAllAccountsAsync(showHidden: false);
+            var accounts = await _accountService.GetAllAccountsAsync(activeOnly: false);
             foreach (var account in accounts)
                 searchModel.AvailableAccounts.Add(new SelectListItem(AmazonModelFactory.GetAccountDisplayName(account), account.Id.ToString()));
 
@@ -103,7 +103,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Controllers
             };
             await PrepareSearchModelAsync(model);
 
-            return View("~/Plugins/Marketplace.Amazon/Areas/Admin/Views/AmazonLog/List.cshtml", model);
+            return View("~/Plugins/MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/AmazonLog/List.cshtml", model);
         }
 
         [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
@@ -141,7 +141,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Controllers
                 .ToArray();
             var products = (await _productService.GetProductsByIdsAsync(productIds)).ToDictionary(product => product.Id);
 
-            var accounts = (await _accountService.GetAllAccountsAsync(showHidden: false)).ToDictionary(account => account.Id, account => account.Name);
+            var accounts = (await _accountService.GetAllAccountsAsync(activeOnly: false)).ToDictionary(account => account.Id, account => account.Name);
 
             var stores = (await _storeService.GetAllStoresAsync()).ToDictionary(store => store.Id, store => store.Name);
 
@@ -205,7 +205,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Controllers
                 CreatedOn = await _dateTimeHelper.ConvertToUserTimeAsync(logItem.CreatedOnUtc, DateTimeKind.Utc)
             };
 
-            return View("~/Plugins/Marketplace.Amazon/Areas/Admin/Views/AmazonLog/View.cshtml", model);
+            return View("~/Plugins/MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/AmazonLog/View.cshtml", model);
         }
 
         [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]

@@ -3,7 +3,6 @@ using MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Models;
 using MelveVo.Plugin.Marketplace.Amazon.Domain;
 using MelveVo.Plugin.Marketplace.Amazon.Logger;
 using MelveVo.Plugin.Marketplace.Amazon.Services;
-using MelveVo.Plugin.Marketplace.Amazon.Services.Client;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -183,7 +182,7 @@ public class AmazonMarketplaceController(
 
         await NotifyAboutLicenceAsync();
 
-        return View("~/Plugins/Misc.MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/AmazonMarketplace/Configure.cshtml", model);
+        return View("~/Plugins/MelveVo.Plugin.Marketplace.Amazon/Areas/Admin/Views/AmazonMarketplace/Configure.cshtml", model);
     }
 
     [HttpPost]
