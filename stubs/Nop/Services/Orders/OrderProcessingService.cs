@@ -1,4 +1,5 @@
 // Stand-in for nopCommerce's Nop.Services.Orders.IOrderProcessingService / OrderProcessingService (the plain state changes).
+using Nop.Core.Events;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
 using Nop.Services.Events;
