@@ -169,7 +169,7 @@ public partial class AmazonListingBuilder
                 attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageChild });
                 attributes[AmazonDefaults.ChildParentSkuRelationshipProperty] = new JArray(new JObject
                 {
-                    [AmazonDefaults.RelationshipTypeProperty] = AmazonDefaults.ChildRelationshipType,
+                    [AmazonDefaults.RelationshipTypeProperty] = "variation",
                     [AmazonDefaults.ParentSkuProperty] = data.ParentSku
                 });
 

@@ -378,18 +378,22 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         }
 
         /// <summary>
-        /// Sets the offer price and quantity of the listing data; a missing price is a warning.
+        /// Sets the offer price and quantity of the listing data as the account uploads them; a missing price is a warning.
         /// </summary>
         /// <param name="data">Listing data.</param>
         /// <param name="context">Listing context.</param>
         protected virtual async Task PrepareOfferAsync(AmazonListingData data, AmazonListingContext context)
         {
-            var (price, priceError) = await GetPriceAsync(context.Account, context.Marketplace, context.Product, context.Combination);
-            data.Price = price;
-            if (!string.IsNullOrEmpty(priceError))
-                data.Warnings.Add(priceError);
+            if (context.Account.UploadPrices)
+            {
+                var (price, priceError) = await GetPriceAsync(context.Account, context.Marketplace, context.Product, context.Combination);
+                data.Price = price;
+                if (!string.IsNullOrEmpty(priceError))
+                    data.Warnings.Add(priceError);
+            }
 
-            data.Quantity = await GetQuantityAsync(context.Account, context.Product, context.Combination, context.Listing.CombinationId > 0);
+            if (context.Account.UploadQuantities)
+                data.Quantity = await GetQuantityAsync(context.Account, context.Product, context.Combination, context.Listing.CombinationId > 0);
         }
 
         #endregion

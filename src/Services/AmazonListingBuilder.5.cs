@@ -91,7 +91,7 @@ public partial class AmazonListingBuilder
 
         if (listing.IsParent)
         {
-            data.ParentageLevel = AmazonDefaults.ParentageParent;
+            data.ParentageLevel = AmazonDefaults.ParentRelationshipType;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);
 
@@ -105,7 +105,7 @@ public partial class AmazonListingBuilder
 
         if (listing.CombinationId > 0)
         {
-            data.ParentageLevel = AmazonDefaults.ParentageChild;
+            data.ParentageLevel = AmazonDefaults.ChildRelationshipType;
             data.ParentSku = context.ParentSku;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);
@@ -127,7 +127,7 @@ public partial class AmazonListingBuilder
             data.Gtin = gtin.Value.Item1;
             data.GtinType = gtin.Value.Item2;
 
-            data.Sources["external_product_id"] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Item2.ToUpperInvariant()}, sanitized of non-numeric characters";
+            data.Sources[AmazonDefaults.ExternalProductIdProperty] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Item2.ToUpperInvariant()}, sanitized of non-numeric characters";
         }
         else
         {

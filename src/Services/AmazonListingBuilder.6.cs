@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                     continue;
                 }
 
-                if (data.ParentageLevel == AmazonDefaults.ParentageParent
+                if (data.ParentageLevel == AmazonParentageLevel.Parent
                     && map.ProductField is AmazonProductField.Price or AmazonProductField.OldPrice)
                 {
                     data.MappingNotes.Add($"{amazonAttribute.Name} is not exported for a variation parent.");
@@ -246,7 +246,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 }
             }
 
-            if (data.ParentageLevel != AmazonDefaults.ParentageParent)
+            if (data.ParentageLevel != AmazonParentageLevel.Parent)
             {
                 var unmapped = mapping.Attributes.Values
                     .Where(attribute => attribute.IsRequired && !data.MappedAttributes.ContainsKey(attribute.Name))

@@ -10,9 +10,3 @@ var app = builder.Build();
 await NopHost.StartAsync(app);
 app.Run();
 
-/// <summary>
-/// Entry point (public for the tests' in-memory host)
-/// </summary>
-public partial class Program
-{
-}
