@@ -572,7 +572,7 @@ public class AmazonDefaults
     /// <summary>
     /// Prefix of the generic attributes of a product or of its category.
     /// </summary>
-    public static string GenericAttributePrefix => "AmazonAttribute";
+    public static string GenericAttributePrefix => "Amazon.Hide.";
 
     /// <summary>
     /// Attribute carrying the tracking sent information.

@@ -3,6 +3,10 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+// the hosts of one test process share the plugin's SQLite database (PluginInstaller.ConnectionString)
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Tests;
 
