@@ -1,5 +1,4 @@
 using MelveVo.Plugin.Marketplace.Amazon.Data;
-using Microsoft.Data.Sqlite;
 using Nop.Core.Domain.Cms;
 using Nop.Services.Configuration;
 using Nop.Services.Plugins;
@@ -26,12 +25,6 @@ public class InstallTests
         Assert.Equal(4, tasks.Count);
         Assert.All(tasks, task => Assert.NotNull(typeof(AmazonDefaults).Assembly.GetType(task.Type)));
 
-        using var connection = new SqliteConnection(PluginInstaller.ConnectionString);
-        connection.Open();
-        var tables = new List<string>();
-        using (var reader = new SqliteCommand("SELECT name FROM sqlite_master WHERE type = 'table'", connection).ExecuteReader())
-            while (reader.Read())
-                tables.Add(reader.GetString(0));
-        Assert.Superset(new BaseNameCompatibility().TableNames.Values.ToHashSet(), tables.ToHashSet());
+        Assert.Superset(new BaseNameCompatibility().TableNames.Values.ToHashSet(), LifecycleTests.Tables(PluginInstaller.ConnectionString).ToHashSet());
     }
 }

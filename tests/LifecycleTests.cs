@@ -14,7 +14,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Tests;
 
 public class LifecycleTests
 {
-    static List<string> Tables(string connectionString)
+    internal static List<string> Tables(string connectionString)
     {
         using var connection = new SqliteConnection(connectionString);
         connection.Open();

@@ -154,10 +154,10 @@ public partial class AmazonListingBuilder
 
         return digits.Length switch
         {
-            12 => (digits, "UPC", "NOT_APPLICABLE"),
-            13 => (digits, "GTIN_LIKE_CODE", "NOT_APPLICABLE"),
-            8 => (digits, "GTIN_LIKE_CODE", "NOT_APPLICABLE"),
-            14 => (digits, "GTIN_LIKE_CODE", "NOT_APPLICABLE"),
+            12 => (digits, "upc", "NOT_APPLICABLE"),
+            13 => (digits, "ean", "NOT_APPLICABLE"),
+            8 => (digits, "gtin", "NOT_APPLICABLE"),
+            14 => (digits, "gtin", "NOT_APPLICABLE"),
             _ => null
         };
     }

@@ -6,13 +6,14 @@ using Nop.Core.Configuration;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Data;
 using Nop.Services.Configuration;
+using Nop.Services.Localization;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
 
 namespace Nop.Web;
 
 /// <summary>
-/// Loads the shop's data file into the repositories: { "Settings": { "TypeName": {..} }, "EntityTypeName": [ {..}, .. ], .. }
+/// Loads the shop's data file: { "Settings": { "TypeName": {..} }, "Resources": { "key": "text" }, "EntityTypeName": [ {..}, .. ], .. }
 /// </summary>
 public static class ShopData
 {
@@ -30,6 +31,11 @@ public static class ShopData
                     var save = typeof(ISettingService).GetMethods().Single(m => m.Name == nameof(ISettingService.SaveSettingAsync) && m.GetGenericArguments().Length == 1);
                     await (Task)save.MakeGenericMethod(type).Invoke(settingService, [setting.Value.ToObject(type), 0]);
                 }
+                continue;
+            }
+            if (name == "Resources")
+            {
+                await services.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(value.ToObject<Dictionary<string, string>>());
                 continue;
             }
 

@@ -63,7 +63,7 @@ public static class NopHost
                 services.AddScoped(type);
         }
 
-        services.AddControllersWithViews(options => options.Filters.Add<ValidationFilter>())
+        services.AddControllersWithViews(options => { options.Filters.Add<ValidationFilter>(); options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true; })
             .AddApplicationPart(PluginAssembly)
             .ConfigureApplicationPartManager(manager => manager.FeatureProviders.Add(new PluginViewsFeatureProvider()));
         services.AddScoped<WidgetZones>();

@@ -30,7 +30,7 @@ public partial class MemoryRepository<T>(IEventPublisher eventPublisher) : IRepo
         get
         {
             lock (_lock)
-                return _items.ToList().AsQueryable();
+                return SqlLikeQueryProvider.Over(_items.ToList());
         }
     }
 
