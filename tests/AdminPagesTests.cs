@@ -21,6 +21,7 @@ public class AdminPagesTests
     static async Task<string> SubmitAsync(HttpClient client, string url, string button, params (string Name, string Value)[] changes)
     {
         var form = Regex.Match(await client.GetStringAsync(url), "<form method=\"post\"([^>]*)>(.*?)</form>", RegexOptions.Singleline);
+        Assert.Contains($"<button type=\"submit\" name=\"{button}\"", form.Value);
         var fields = new List<KeyValuePair<string, string>>();
         foreach (Match input in Regex.Matches(form.Groups[2].Value, "<input ([^>]*)>"))
         {
