@@ -27,26 +27,6 @@ using Xunit;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Tests;
 
-/// <summary>
-/// The manager behind the licence check: the steps the listing jobs run once the check has passed
-/// </summary>
-public class ListingJobs(AddressSettings a1, CurrencySettings a2, CustomerSettings a3, ZENDATRALogger a4, IAddressService a5, ICountryService a6,
-    ICurrencyService a7, ICustomerService a8, ICustomNumberFormatter a9, IEncryptionService a10, IEventPublisher a11, IGenericAttributeService a12,
-    ILanguageService a13, ILogger a14, IOrderProcessingService a15, IOrderService a16, IProductAttributeFormatter a17, IProductAttributeService a18,
-    IProductService a19, IRepository<Product> a20, IRepository<ProductAttributeCombination> a21, ISettingService a22, ISpecificationAttributeService a23,
-    IShipmentService a24, IStateProvinceService a25, IStaticCacheManager a26, IStoreMappingService a27, IStoreService a28, TaxSettings a29,
-    AmazonAccountService a30, AmazonAttributeMapService a31, AmazonHttpClient a32, AmazonListingBuilder a33, AmazonListingService a34,
-    AmazonLogService a35, AmazonOrderService a36, TestDataPlugin a37)
-    : AmazonManager(a1, a2, a3, a4, a5, a6, a7, a8, a9, a10, a11, a12, a13, a14, a15, a16, a17, a18, a19, a20, a21, a22, a23, a24, a25, a26, a27,
-        a28, a29, a30, a31, a32, a33, a34, a35, a36, a37)
-{
-    public Task<string> RefreshAsync(AmazonAccount account, AmazonListing listing) => RefreshListingAsync(account, listing);
-
-    public Task<string> RemoveAsync(AmazonAccount account, AmazonListing listing) => RemoveListingAsync(account, listing);
-
-    public Task EnqueueAsync(AmazonAccount account) => EnqueueAutomaticAsync(account);
-}
-
 public class ListingTests
 {
     #region Utilities
@@ -54,7 +34,7 @@ public class ListingTests
     /// <summary>
     /// Starts the host with one account of the stand-in's seller, and the manager behind the licence check
     /// </summary>
-    static async Task<(ShopHost Host, HttpClient Client, ListingJobs Jobs, AmazonAccount Account)> StartAsync(string marketplaceId = "ATVPDKIKX0DER",
+    static async Task<(ShopHost Host, HttpClient Client, JobsBehindLicence Jobs, AmazonAccount Account)> StartAsync(string marketplaceId = "ATVPDKIKX0DER",
         ListingMode mode = ListingMode.Manual)
     {
         var host = new ShopHost();
@@ -68,13 +48,13 @@ public class ListingTests
         };
         await host.Get<AmazonAccountService>().InsertAccountAsync(account);
 
-        return (host, client, ActivatorUtilities.CreateInstance<ListingJobs>(host.Services.CreateScope().ServiceProvider), account);
+        return (host, client, ActivatorUtilities.CreateInstance<JobsBehindLicence>(host.Services.CreateScope().ServiceProvider), account);
     }
 
     /// <summary>
     /// Queues the products and uploads the due listings, as the upload job does after the licence check
     /// </summary>
-    static async Task<AmazonRunResult> UploadAsync(ShopHost host, ListingJobs jobs, AmazonAccount account, params int[] productIds)
+    static async Task<AmazonRunResult> UploadAsync(ShopHost host, JobsBehindLicence jobs, AmazonAccount account, params int[] productIds)
     {
         await jobs.EnqueueProductsAsync(account.Id, productIds);
         var result = new AmazonRunResult();

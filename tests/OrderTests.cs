@@ -29,34 +29,11 @@ using Xunit;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Tests;
 
-/// <summary>
-/// The manager with the order jobs' steps after the licence check opened to the tests
-/// </summary>
-public class OrderJobs(IServiceProvider p) : AmazonManager(S<AddressSettings>(p), S<CurrencySettings>(p), S<CustomerSettings>(p), S<ZENDATRALogger>(p),
-    S<IAddressService>(p), S<ICountryService>(p), S<ICurrencyService>(p), S<ICustomerService>(p), S<ICustomNumberFormatter>(p), S<IEncryptionService>(p),
-    S<IEventPublisher>(p), S<IGenericAttributeService>(p), S<ILanguageService>(p), S<ILogger>(p), S<IOrderProcessingService>(p), S<IOrderService>(p),
-    S<IProductAttributeFormatter>(p), S<IProductAttributeService>(p), S<IProductService>(p), S<IRepository<Product>>(p), S<IRepository<ProductAttributeCombination>>(p),
-    S<ISettingService>(p), S<ISpecificationAttributeService>(p), S<IShipmentService>(p), S<IStateProvinceService>(p), S<IStaticCacheManager>(p),
-    S<IStoreMappingService>(p), S<IStoreService>(p), S<TaxSettings>(p), S<AmazonAccountService>(p), S<AmazonAttributeMapService>(p), S<AmazonHttpClient>(p),
-    S<AmazonListingBuilder>(p), S<AmazonListingService>(p), S<AmazonLogService>(p), S<AmazonOrderService>(p), S<TestDataPlugin>(p))
-{
-    static T S<T>(IServiceProvider provider) => provider.GetRequiredService<T>();
-
-    public async Task<AmazonRunResult> ImportAsync(AmazonAccount account)
-    {
-        var result = new AmazonRunResult();
-        await ImportAccountOrdersAsync(account, result);
-        return result;
-    }
-
-    public Task<(int Confirmed, string Error)> SendTrackingAsync(AmazonAccount account, AmazonOrder record) => SendOrderTrackingAsync(account, record);
-}
-
 public class OrderTests
 {
     const string Licence = "licence of this plugin has expired";
 
-    static async Task<(ShopHost Host, HttpClient Client, AmazonAccount Account, OrderJobs Jobs)> StartAsync(UnknownProductBehaviour behaviour = UnknownProductBehaviour.CreateUnpublishedProduct)
+    static async Task<(ShopHost Host, HttpClient Client, AmazonAccount Account, JobsBehindLicence Jobs)> StartAsync(UnknownProductBehaviour behaviour = UnknownProductBehaviour.CreateUnpublishedProduct)
     {
         var host = new ShopHost();
         var client = host.CreateClient();
@@ -68,7 +45,7 @@ public class OrderTests
             ImportOrdersFromUtc = DateTime.UtcNow.AddHours(-1), CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow
         };
         await host.Get<AmazonAccountService>().InsertAccountAsync(account);
-        return (host, client, account, ActivatorUtilities.CreateInstance<OrderJobs>(host.Services.CreateScope().ServiceProvider));
+        return (host, client, account, ActivatorUtilities.CreateInstance<JobsBehindLicence>(host.Services.CreateScope().ServiceProvider));
     }
 
     /// <summary>
