@@ -29,7 +29,7 @@ public class LifecycleTests
     public async Task UninstallRemovesWhatInstallAddedAndInstallComesBack()
     {
         await using var host = new ShopHost();
-        host.CreateClient();
+        var client = host.CreateClient();
         var customer = host.Get<IRepository<Customer>>().Table.First();
         await host.Get<IGenericAttributeService>().SaveAttributeAsync(customer, AmazonDefaults.HideGeneralBlock, true);
         var resourceKey = "ZENDATRAAmazon.LogFileReadError";
@@ -44,6 +44,7 @@ public class LifecycleTests
         Assert.Equal(resourceKey, await host.Get<ILocalizationService>().GetResourceAsync(resourceKey));
         Assert.False(await host.Get<IGenericAttributeService>().GetAttributeAsync<bool>(customer, AmazonDefaults.HideGeneralBlock));
         Assert.DoesNotContain(SchemaMigration.AccountTableName, Tables(PluginInstaller.ConnectionString));
+        Assert.DoesNotContain("/Admin/AmazonAccount/List", await client.GetStringAsync("/Admin"));
 
         await PluginInstaller.InstallAsync(host.Services);
         Assert.Equal(4, (await host.Get<IScheduleTaskService>().GetAllTasksAsync()).Count);

@@ -1,6 +1,7 @@
 // Stand-in for nopCommerce's Nop.Core.Events.IEventPublisher / EventPublisher.
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Services.Events;
+using Nop.Services.Plugins;
 
 namespace Nop.Core.Events;
 
@@ -13,7 +14,7 @@ public partial interface IEventPublisher
 }
 
 /// <summary>
-/// Calls every IConsumer&lt;TEvent&gt; registered in DI, in order
+/// Calls every IConsumer&lt;TEvent&gt; registered in DI, in order, but those of plugins not installed
 /// </summary>
 public partial class EventPublisher : IEventPublisher
 {
@@ -26,7 +27,9 @@ public partial class EventPublisher : IEventPublisher
 
     public virtual async Task PublishAsync<TEvent>(TEvent @event)
     {
-        foreach (var consumer in _serviceProvider.GetServices<IConsumer<TEvent>>())
+        //the consumers of a plugin that is not installed are not called
+        var notInstalled = _serviceProvider.GetServices<PluginDescriptor>().Where(plugin => !plugin.Installed).Select(plugin => plugin.PluginType.Assembly).ToList();
+        foreach (var consumer in _serviceProvider.GetServices<IConsumer<TEvent>>().Where(consumer => !notInstalled.Contains(consumer.GetType().Assembly)))
             await consumer.HandleEventAsync(@event);
     }
 }
