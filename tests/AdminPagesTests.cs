@@ -160,15 +160,16 @@ public class AdminPagesTests
     }
 
     [Theory]
-    [InlineData("local-secret", true, "Connected to the Amazon store Local Test Store.", "Connected to the store Local Test Store on United States (amazon.com)")]
-    [InlineData("wrong-secret", false, "Connection test failed: LWA authentication failed: HTTP 401: invalid_client", "LWA authentication failed")]
-    public async Task TestConnectionAsksTheSpApi(string secret, bool success, string message, string logged)
+    [InlineData("local-secret", "ATVPDKIKX0DER", true, "Connected to the Amazon store Local Test Store.", "Connected to the store Local Test Store on United States (amazon.com)")]
+    [InlineData("wrong-secret", "ATVPDKIKX0DER", false, "Connection test failed: LWA authentication failed: HTTP 401: invalid_client", "LWA authentication failed")]
+    [InlineData("local-secret", "A13V1IB3VIYZZH", false, "Participating marketplaces: US (ATVPDKIKX0DER), DE (A1PA6795UKMFR9)", "The seller does not participate in France")]
+    public async Task TestConnectionAsksTheSpApi(string secret, string marketplaceId, bool success, string message, string logged)
     {
         await using var host = new ShopHost();
         var client = host.CreateClient();
         await SubmitAsync(client, "/Admin/AmazonAccount/Create", "save", [("Name", "US shop"), .. _credentials]);
 
-        var result = await PostAsync(client, "/Admin/AmazonAccount/TestConnection", [("Id", "1"), .. _credentials.Where(field => field.Item1 != "ClientSecret"), ("ClientSecret", secret)]);
+        var result = await PostAsync(client, "/Admin/AmazonAccount/TestConnection", [("Id", "1"), .. _credentials.Where(field => field.Item1 is not ("ClientSecret" or "MarketplaceId")), ("ClientSecret", secret), ("MarketplaceId", marketplaceId)]);
 
         Assert.Equal(success, result.GetProperty("success").GetBoolean());
         Assert.Contains(message, result.GetProperty("message").GetString());

@@ -7,6 +7,7 @@ using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
@@ -39,11 +40,13 @@ public class OrderTests
     /// <summary>
     /// Places a buyer's order on the SP-API stand-in; returns its Amazon order id
     /// </summary>
-    static async Task<string> PlaceAsync(ShopHost host, params object[] items)
+    static Task<string> PlaceAsync(ShopHost host, params object[] items) => PlaceAsync(host, "MFN", items);
+
+    static async Task<string> PlaceAsync(ShopHost host, string fulfillmentChannel, params object[] items)
     {
         var response = await host.SpApi.CreateClient().PostAsJsonAsync("/_stub/orders", new
         {
-            marketplaceId = "A1PA6795UKMFR9", items, taxRate = 15, shippingPrice = 4.6,
+            marketplaceId = "A1PA6795UKMFR9", fulfillmentChannel, items, taxRate = 15, shippingPrice = 4.6,
             buyer = new { email = "erika@buyer.example" },
             address = new { Name = "Erika Mustermann", AddressLine1 = "Hauptstr. 1", City = "Berlin", PostalCode = "10115", CountryCode = "DE", Phone = "030 1234" }
         });
@@ -172,7 +175,33 @@ public class OrderTests
         await host.Get<AmazonListingService>().InsertListingAsync(new AmazonListing
             { AccountId = account.Id, ProductId = mug.Id, Sku = "MUG-1", Status = AmazonListingStatus.Active, CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow });
         await client.PostAsync($"/Admin/Host/DeleteProduct/{mug.Id}", null);
-        Assert.Contains(host.Get<IRepository<AmazonLog>>().Table, log => log.ProductId == mug.Id && log.LogType == AmazonLogType.Listing);
+        Assert.Contains(host.Get<IRepository<AmazonLog>>().Table, log => log.ProductId == mug.Id && log.Message.EndsWith("require removal on Amazon"));
+        var added = await (await client.PostAsync("/Admin/AmazonListing/AddProduct", Form(("accountId", account.Id.ToString()), ("productId", mug.Id.ToString())))).Content.ReadFromJsonAsync<JsonObject>();
+        Assert.Equal("Ceramic mug (Id=3): The product no longer exists.", added["message"].GetValue<string>());
+        var list = await (await client.PostAsync("/Admin/AmazonListing/ListingList", Form(("AccountId", account.Id.ToString()), ("Start", "0"), ("Length", "15")))).Content.ReadFromJsonAsync<JsonObject>();
+        Assert.Equal("Ceramic mug", list["data"][0]["productName"].GetValue<string>());
+    }
+
+    [Fact]
+    public async Task FbaOrdersFollowTheAccountSetting_AmountsThatIncludeTaxAndPromotionsAreSplit()
+    {
+        var (host, client, account, jobs) = await StartAsync();
+        await using var _ = host;
+        var amazonOrderId = await PlaceAsync(host, "AFN", new { sku = "MUG-1", quantity = 1, price = 23, promotionDiscount = 2.3, taxCollectionModel = "Standard" });
+        Assert.Equal(1, (await jobs.ImportAsync(account)).Skipped);
+        var records = host.Get<AmazonOrderService>();
+        var record = await records.GetByAmazonOrderIdAsync(amazonOrderId);
+        Assert.Equal((AmazonOrderImportStatus.Skipped, "FBA orders are disabled."), (record.ImportStatus, record.LastError));
+
+        account.ImportFbaOrders = true;
+        await host.Get<AmazonAccountService>().UpdateAccountAsync(account);
+        await client.PostAsync("/Admin/AmazonOrder/RetryImportSelected", Form(("selectedIds", record.Id.ToString())));
+        Assert.Equal(1, (await jobs.ImportAsync(account)).Succeeded);
+        var order = await host.Get<IOrderService>().GetOrderByIdAsync((await records.GetByAmazonOrderIdAsync(amazonOrderId)).OrderId);
+        // 23 and 4.60 shipping with 15 % tax included, 2.30 off: 25.30 EUR at 0.92 EUR per USD
+        Assert.Equal((27.50m, 21.74m, 3.59m, 2.50m, OrderStatus.Complete, ShippingStatus.Shipped),
+            (order.OrderTotal, order.OrderSubtotalExclTax, order.OrderTax, order.OrderDiscount, order.OrderStatus, order.ShippingStatus));
+        Assert.Equal(2.17m, host.Get<IRepository<OrderItem>>().Table.Single(item => item.OrderId == order.Id).DiscountAmountExclTax);
     }
 
     [Fact]

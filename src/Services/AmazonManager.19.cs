@@ -33,7 +33,7 @@ public partial class AmazonManager
 			var participatingMarketplaces = string.Join(AmazonResources.LACMSG_TextSeparator,
 				response.Data?.Payload?
 					.Where(item => item.Participation?.IsParticipating == true)
-					.Select(item => $"{item.Marketplace?.CountryCode} ({item.Marketplace?.Id}") ?? []);
+					.Select(item => $"{item.Marketplace?.CountryCode} ({item.Marketplace?.Id})") ?? []);
 
 			var error = $"{AmazonResources.LACMSG_MarketplaceParticipationErrorPrefix}{marketplace.DisplayName}{AmazonResources.LACMSG_MarketplaceParticipationErrorMiddle}{account.MarketplaceId}{AmazonResources.LACMSG_MarketplaceParticipationErrorSuffix}{participatingMarketplaces}";
 			await _logService.LogAsync(account, AmazonLogType.Connection, AmazonLogLevel.Error, error, response.FormatDetails());

@@ -427,17 +427,16 @@ app.MapDelete(listingPath, (HttpContext context, string sellerId, string sku, st
 object OrderJson(Order order, Caller caller)
 {
     var address = order.Address ?? new Address();
-    var total = order.Lines.Sum(line => line.ItemPrice + line.ItemTax + line.ShippingPrice + line.ShippingTax);
     return new
     {
         order.AmazonOrderId,
         PurchaseDate = SpApiStore.Date(order.PurchaseUtc),
         LastUpdateDate = SpApiStore.Date(order.LastUpdateUtc),
         OrderStatus = order.Status,
-        FulfillmentChannel = "MFN",
+        order.FulfillmentChannel,
         SalesChannel = store.Marketplace(order.MarketplaceId)?.Name,
         order.ShipServiceLevel,
-        OrderTotal = order.Status == "Pending" ? null : SpApiStore.Money(order.Currency, total),
+        OrderTotal = order.Status == "Pending" ? null : SpApiStore.Money(order.Currency, order.Total),
         NumberOfItemsShipped = order.Lines.Sum(line => line.QuantityShipped),
         NumberOfItemsUnshipped = order.Status == "Canceled" ? 0 : order.Lines.Sum(line => line.Quantity - line.QuantityShipped),
         PaymentMethod = "Other",
@@ -542,14 +541,14 @@ app.MapGet("/orders/v0/orders/{orderId}/orderItems", (HttpContext context, strin
                     ShippingTax = priced ? SpApiStore.Money(order.Currency, line.ShippingTax) : null,
                     ShippingDiscount = priced ? zero : null,
                     ShippingDiscountTax = priced ? zero : null,
-                    PromotionDiscount = priced ? zero : null,
-                    PromotionDiscountTax = priced ? zero : null,
+                    PromotionDiscount = priced ? SpApiStore.Money(order.Currency, line.PromotionDiscount) : null,
+                    PromotionDiscountTax = priced ? SpApiStore.Money(order.Currency, line.PromotionDiscountTax) : null,
                     PromotionIds = Array.Empty<string>(),
                     IsGift = "false",
                     ConditionId = "New",
                     ConditionSubtypeId = "New",
                     IsTransparency = false,
-                    TaxCollection = new { Model = "MarketplaceFacilitator", ResponsibleParty = "Amazon Services, Inc." }
+                    TaxCollection = new { Model = line.TaxCollectionModel, ResponsibleParty = line.TaxCollectionModel == "MarketplaceFacilitator" ? "Amazon Services, Inc." : null }
                 })
             }
         });
@@ -616,7 +615,7 @@ object OrderSummary(Order order) => new
     OrderStatus = order.Status,
     PurchaseDate = SpApiStore.Date(order.PurchaseUtc),
     LastUpdateDate = SpApiStore.Date(order.LastUpdateUtc),
-    OrderTotal = SpApiStore.Money(order.Currency, order.Lines.Sum(line => line.ItemPrice + line.ItemTax + line.ShippingPrice + line.ShippingTax)),
+    OrderTotal = SpApiStore.Money(order.Currency, order.Total),
     Items = order.Lines.Select(line => new { line.OrderItemId, SellerSKU = line.Sku, ASIN = line.Asin, line.Title, QuantityOrdered = line.Quantity, line.QuantityShipped, ItemPrice = SpApiStore.Money(order.Currency, line.ItemPrice) }),
     order.Packages
 };
@@ -635,6 +634,9 @@ app.MapPost("/_stub/orders", (JsonObject body) =>
     var status = body["status"]?.GetValue<string>() ?? "Unshipped";
     if (status is not ("Unshipped" or "Pending"))
         return Error(400, "InvalidInput", "An order is placed as Unshipped or Pending.");
+    var fulfillmentChannel = body["fulfillmentChannel"]?.GetValue<string>() ?? "MFN";
+    if (fulfillmentChannel is not ("MFN" or "AFN"))
+        return Error(400, "InvalidInput", "An order is fulfilled by the merchant (MFN) or by Amazon (AFN).");
 
     var marketplace = store.Marketplace(marketplaceId);
     var address = System.Text.Json.JsonSerializer.Deserialize<Address>(body["address"] ?? new JsonObject(), new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new Address();
@@ -646,7 +648,7 @@ app.MapPost("/_stub/orders", (JsonObject body) =>
     {
         var order = new Order
         {
-            SellerId = sellerId, MarketplaceId = marketplaceId, PurchaseUtc = now, LastUpdateUtc = now, Status = status,
+            SellerId = sellerId, MarketplaceId = marketplaceId, PurchaseUtc = now, LastUpdateUtc = now, Status = status, FulfillmentChannel = fulfillmentChannel,
             ShipServiceLevel = body["shipServiceLevel"]?.GetValue<string>() ?? $"Std {marketplace?.CountryCode} Dom", Currency = marketplace?.DefaultCurrencyCode,
             BuyerEmail = body["buyer"]?["email"]?.GetValue<string>() ?? $"buyer{Random.Shared.Next(1000, 9999)}@marketplace.amazon.com",
             BuyerName = body["buyer"]?["name"]?.GetValue<string>() ?? address.Name, Address = address
@@ -677,6 +679,10 @@ app.MapPost("/_stub/orders", (JsonObject body) =>
                 return Error(400, "InvalidInput", $"The seller has no listing {sku} in {marketplaceId}; give a 'price' to order it anyway.");
 
             var itemPrice = Math.Round(price.Value * quantity, 2);
+            var taxCollectionModel = item["taxCollectionModel"]?.GetValue<string>() ?? "MarketplaceFacilitator";
+            decimal Tax(decimal amount) => taxCollectionModel == "MarketplaceFacilitator"
+                ? Math.Round(amount * taxRate / 100, 2)
+                : Math.Round(amount - amount / (1 + taxRate / 100), 2);
             order.Lines.Add(new OrderLine
             {
                 OrderItemId = Random.Shared.NextInt64(10_000_000_000_000, 99_999_999_999_999).ToString(CultureInfo.InvariantCulture),
@@ -685,10 +691,13 @@ app.MapPost("/_stub/orders", (JsonObject body) =>
                 Title = SpApiStore.Value(listing?.Attributes, "item_name") ?? SpApiStore.Value(store.Catalog.GetValueOrDefault(listing?.Asin ?? string.Empty)?.Attributes, "item_name") ?? item["title"]?.GetValue<string>() ?? sku,
                 Quantity = quantity,
                 ItemPrice = itemPrice,
-                ItemTax = Math.Round(itemPrice * taxRate / 100, 2),
-                ShippingPrice = order.Lines.Count == 0 ? SchemaValidator.Number(body["shippingPrice"]) ?? 0 : 0
+                ItemTax = Tax(itemPrice),
+                ShippingPrice = order.Lines.Count == 0 ? SchemaValidator.Number(body["shippingPrice"]) ?? 0 : 0,
+                PromotionDiscount = SchemaValidator.Number(item["promotionDiscount"]) ?? 0,
+                TaxCollectionModel = taxCollectionModel
             });
-            order.Lines[^1].ShippingTax = Math.Round(order.Lines[^1].ShippingPrice * taxRate / 100, 2);
+            order.Lines[^1].ShippingTax = Tax(order.Lines[^1].ShippingPrice);
+            order.Lines[^1].PromotionDiscountTax = Tax(order.Lines[^1].PromotionDiscount);
         }
 
         // The bought items leave the listings' stock

@@ -1,6 +1,7 @@
-// Stand-in for nopCommerce's EntityRepository<T>: keeps the entities of one type in a list in memory.
+// Stand-in for nopCommerce's EntityRepository<T>: keeps the entities of one type in a list in memory; soft-deleted entities are marked, not removed.
 using System.Linq.Expressions;
 using Nop.Core;
+using Nop.Core.Domain.Common;
 using Nop.Core.Events;
 using Nop.Services.Events;
 
@@ -86,8 +87,14 @@ public partial class MemoryRepository<T>(IEventPublisher eventPublisher) : IRepo
     {
         ArgumentNullException.ThrowIfNull(entity);
 
-        lock (_lock)
-            _items.RemoveAll(item => item.Id == entity.Id);
+        if (entity is ISoftDeletedEntity softDeletedEntity)
+        {
+            softDeletedEntity.Deleted = true;
+            await UpdateAsync(entity, false);
+        }
+        else
+            lock (_lock)
+                _items.RemoveAll(item => item.Id == entity.Id);
 
         if (publishEvent)
             await _eventPublisher.PublishAsync(new EntityDeletedEvent<T>(entity));

@@ -1,4 +1,5 @@
 // Stand-in for nopCommerce's Nop.Core.Domain.Catalog entities and enums (the members the plugin uses).
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Stores;
 
 namespace Nop.Core.Domain.Catalog;
@@ -8,7 +9,7 @@ namespace Nop.Core.Domain.Catalog;
 /// <summary>
 /// Product
 /// </summary>
-public partial class Product : BaseEntity, IStoreMappingSupported
+public partial class Product : BaseEntity, IStoreMappingSupported, ISoftDeletedEntity
 {
     public string Name { get; set; }
     public string ShortDescription { get; set; }
@@ -115,7 +116,7 @@ public partial class ProductAttributeValue : BaseEntity
 /// <summary>
 /// Category
 /// </summary>
-public partial class Category : BaseEntity, IStoreMappingSupported
+public partial class Category : BaseEntity, IStoreMappingSupported, ISoftDeletedEntity
 {
     public string Name { get; set; }
     public int ParentCategoryId { get; set; }
@@ -138,7 +139,7 @@ public partial class ProductCategory : BaseEntity
 /// <summary>
 /// Manufacturer
 /// </summary>
-public partial class Manufacturer : BaseEntity
+public partial class Manufacturer : BaseEntity, ISoftDeletedEntity
 {
     public string Name { get; set; }
     public bool Published { get; set; }

@@ -1,7 +1,15 @@
-// Stand-in for nopCommerce's Nop.Core.Domain.Common (Address, GenericAttribute, AddressSettings).
+// Stand-in for nopCommerce's Nop.Core.Domain.Common (Address, GenericAttribute, AddressSettings, ISoftDeletedEntity).
 using Nop.Core.Configuration;
 
 namespace Nop.Core.Domain.Common;
+
+/// <summary>
+/// Entity that is marked deleted rather than removed
+/// </summary>
+public partial interface ISoftDeletedEntity
+{
+    bool Deleted { get; set; }
+}
 
 /// <summary>
 /// Address

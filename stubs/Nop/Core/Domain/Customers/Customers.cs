@@ -1,4 +1,5 @@
 // Stand-in for nopCommerce's Nop.Core.Domain.Customers entities, settings and defaults (the members the plugin uses).
+using Nop.Core.Domain.Common;
 using Nop.Core.Configuration;
 
 namespace Nop.Core.Domain.Customers;
@@ -6,7 +7,7 @@ namespace Nop.Core.Domain.Customers;
 /// <summary>
 /// Customer
 /// </summary>
-public partial class Customer : BaseEntity
+public partial class Customer : BaseEntity, ISoftDeletedEntity
 {
     public Guid CustomerGuid { get; set; }
     public string Username { get; set; }

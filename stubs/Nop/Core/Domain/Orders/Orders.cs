@@ -1,4 +1,5 @@
 // Stand-in for nopCommerce's Nop.Core.Domain.Orders entities, enums and events (the members the plugin uses).
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Tax;
@@ -10,7 +11,7 @@ namespace Nop.Core.Domain.Orders;
 /// <summary>
 /// Order
 /// </summary>
-public partial class Order : BaseEntity
+public partial class Order : BaseEntity, ISoftDeletedEntity
 {
     public Guid OrderGuid { get; set; }
     public string CustomOrderNumber { get; set; }
