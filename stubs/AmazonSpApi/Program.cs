@@ -548,7 +548,7 @@ app.MapGet("/orders/v0/orders/{orderId}/orderItems", (HttpContext context, strin
                     ConditionId = "New",
                     ConditionSubtypeId = "New",
                     IsTransparency = false,
-                    TaxCollection = new { Model = line.TaxCollectionModel, ResponsibleParty = line.TaxCollectionModel == "MarketplaceFacilitator" ? "Amazon Services, Inc." : null }
+                    TaxCollection = new { Model = line.TaxCollectionModel, ResponsibleParty = line.TaxExcluded ? "Amazon Services, Inc." : null }
                 })
             }
         });
@@ -678,26 +678,21 @@ app.MapPost("/_stub/orders", (JsonObject body) =>
             else if ((price = SchemaValidator.Number(item["price"])) is null)
                 return Error(400, "InvalidInput", $"The seller has no listing {sku} in {marketplaceId}; give a 'price' to order it anyway.");
 
-            var itemPrice = Math.Round(price.Value * quantity, 2);
-            var taxCollectionModel = item["taxCollectionModel"]?.GetValue<string>() ?? "MarketplaceFacilitator";
-            decimal Tax(decimal amount) => taxCollectionModel == "MarketplaceFacilitator"
-                ? Math.Round(amount * taxRate / 100, 2)
-                : Math.Round(amount - amount / (1 + taxRate / 100), 2);
-            order.Lines.Add(new OrderLine
+            var line = new OrderLine
             {
                 OrderItemId = Random.Shared.NextInt64(10_000_000_000_000, 99_999_999_999_999).ToString(CultureInfo.InvariantCulture),
                 Asin = listing?.Asin ?? "B0" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes($"{sellerId}|{sku}")))[..8],
                 Sku = sku,
                 Title = SpApiStore.Value(listing?.Attributes, "item_name") ?? SpApiStore.Value(store.Catalog.GetValueOrDefault(listing?.Asin ?? string.Empty)?.Attributes, "item_name") ?? item["title"]?.GetValue<string>() ?? sku,
                 Quantity = quantity,
-                ItemPrice = itemPrice,
-                ItemTax = Tax(itemPrice),
+                ItemPrice = Math.Round(price.Value * quantity, 2),
                 ShippingPrice = order.Lines.Count == 0 ? SchemaValidator.Number(body["shippingPrice"]) ?? 0 : 0,
                 PromotionDiscount = SchemaValidator.Number(item["promotionDiscount"]) ?? 0,
-                TaxCollectionModel = taxCollectionModel
-            });
-            order.Lines[^1].ShippingTax = Tax(order.Lines[^1].ShippingPrice);
-            order.Lines[^1].PromotionDiscountTax = Tax(order.Lines[^1].PromotionDiscount);
+                TaxCollectionModel = item["taxCollectionModel"]?.GetValue<string>() ?? "MarketplaceFacilitator"
+            };
+            (line.ItemTax, line.ShippingTax, line.PromotionDiscountTax) =
+                (line.TaxOf(line.ItemPrice, taxRate), line.TaxOf(line.ShippingPrice, taxRate), line.TaxOf(line.PromotionDiscount, taxRate));
+            order.Lines.Add(line);
         }
 
         // The bought items leave the listings' stock

@@ -1,6 +1,6 @@
 // Stand-in for nopCommerce's Nop.Core.Domain.Customers entities, settings and defaults (the members the plugin uses).
-using Nop.Core.Domain.Common;
 using Nop.Core.Configuration;
+using Nop.Core.Domain.Common;
 
 namespace Nop.Core.Domain.Customers;
 
