@@ -129,6 +129,8 @@ public class MappingTests
         Assert.Equal("Cotton", (string)payload["attributes"]["material"][0]["value"]);
         Assert.Equal("pounds", (string)payload["attributes"]["item_package_weight"][0]["unit"]);
         Assert.Equal("unisex-adult", (string)payload["attributes"]["department"][0]["value"]);
+        Assert.Equal("12.5 list, 10 sale USD", AmazonManager.FormatPreviewValue(JArray.Parse(
+            """[{ "a": { "dimension": "list", "amount": 12.5, "currency": "USD" }, "b": { "dimension": "sale", "amount": 10, "currency": "USD" } }]""")));
 
         preview = await PostAsync(client, "/Admin/AmazonAttributeMap/Preview", ("accountId", account.Id), ("productType", "SHIRT"), ("sku", "TSHIRT-1-RED-M"), ("validate", true));
         Assert.Contains("licence", preview);

@@ -191,7 +191,8 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                         continue;
                     }
                 }
-                else if (unit is not null && amazonAttribute.Units.Any()
+
+                if (unit is not null && amazonAttribute.Units.Any()
                     && !amazonAttribute.Units.Any(item => item.Value == unit))
                 {
                     var reason = $"Unit '{unit}' is not supported (supported values: {string.Join(", ", amazonAttribute.Units.Select(item => item.Value))})";
@@ -249,7 +250,8 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
             if (data.ParentageLevel != AmazonParentageLevel.Parent)
             {
                 var unmapped = mapping.Attributes.Values
-                    .Where(attribute => attribute.IsRequired && !data.MappedAttributes.ContainsKey(attribute.Name))
+                    .Where(attribute => attribute.IsRequired && !attribute.IsFilledByPlugin && !data.Sources.ContainsKey(attribute.Name) &&
+                        !data.MappedAttributes.ContainsKey(attribute.Name))
                     .Select(attribute => attribute.Name)
                     .ToList();
                 if (unmapped.Any())

@@ -254,7 +254,7 @@ public partial class AmazonManager
             if (currencies.Count != 1)
                 return string.Join(", ", measures.Select(measure => $"{GetTokenString(measure["amount"])} {GetTokenString(measure["dimension"])}"));
 
-            return string.Join(", ", measures.Select(measure => GetTokenString(measure["dimension"]))) +
+            return string.Join(", ", measures.Select(measure => $"{GetTokenString(measure["amount"])} {GetTokenString(measure["dimension"])}")) +
                    $" {currencies[0]}";
         }
 
@@ -262,7 +262,7 @@ public partial class AmazonManager
             return GetTokenString(entry["name"]);
 
         if (entry["values"] is JArray)
-            return $"{GetTokenString(entry.SelectToken("dimensions[0]"))} {GetTokenString(entry["units"])}";
+            return $"{GetTokenString(entry.SelectToken("values[0]"))} {GetTokenString(entry["units"])}";
 
         if (entry["descriptionShort"] is JValue)
             return $"{GetTokenString(entry["descriptionShort"])} [id:{GetTokenString(entry["platformId"])}]";

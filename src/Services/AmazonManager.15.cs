@@ -97,6 +97,9 @@ public partial class AmazonManager
         address.LastName = AmazonDefaults.PiiRemovedText;
         address.Address1 = AmazonDefaults.PiiRemovedText;
         address.Address2 = null;
+        address.Email = null;
+        address.City = null;
+        address.ZipPostalCode = null;
         address.Company = null;
         address.PhoneNumber = null;
         address.FaxNumber = null;

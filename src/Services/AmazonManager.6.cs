@@ -33,7 +33,7 @@ public partial class AmazonManager
 
     /// <summary>
     /// Uploads a parent or a simple listing to Amazon.
-    /// Returns whether mapped attributes were pushed, or <c>null</c> when no submission was made
+    /// Returns whether Amazon accepted the submission, or <c>null</c> when no submission was made
     /// </summary>
     protected virtual async Task<bool?> UploadListingAsync(AmazonListingContext context,
         bool force, IDictionary<string, IList<CatalogItem>> catalogItems, IDictionary<string, string> searchErrors)

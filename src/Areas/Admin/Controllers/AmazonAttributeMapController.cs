@@ -474,7 +474,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
                 map.Unit = null;
 
             maps.Add((map, values));
-            saved.Add(attribute.Name + " <= " + attributeSummary + (string.IsNullOrEmpty(map.Unit) ? string.Empty : " (" + map.Unit));
+            saved.Add(attribute.Name + " <= " + attributeSummary + (string.IsNullOrEmpty(map.Unit) ? string.Empty : " (" + map.Unit + ")"));
         }
 
         if (errors.Any())
