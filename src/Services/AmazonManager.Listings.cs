@@ -178,7 +178,7 @@ public partial class AmazonManager
     {
         var result = new AmazonRunResult();
 
-        if (!await a.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _uploadLock.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -233,7 +233,7 @@ public partial class AmazonManager
         }
         finally
         {
-            a.Release();
+            _uploadLock.Release();
         }
 
         return result;
@@ -305,7 +305,7 @@ public partial class AmazonManager
             return result;
         }
 
-        if (!await a.WaitAsync(AmazonDefaults.ManualRunWait))
+        if (!await _uploadLock.WaitAsync(AmazonDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -318,7 +318,7 @@ public partial class AmazonManager
         }
         finally
         {
-            a.Release();
+            _uploadLock.Release();
         }
 
         return result;

@@ -40,7 +40,7 @@ public partial class AmazonManager
 
         // One attention-log entry per account per process lifetime is plenty – without the guard
         // it would repeat on every run.
-        if (!useRestrictedDataToken && c.TryAdd(account.Id, true))
+        if (!useRestrictedDataToken && _restrictedDataTokenWarned.TryAdd(account.Id, true))
         {
             await _logService.LogAsync(account, AmazonLogType.OrderImport, AmazonLogLevel.Warning,
                 "Order import is not using the RDT token: PII access is not approved for this seller account " +
@@ -122,7 +122,7 @@ public partial class AmazonManager
         var result = new AmazonRunResult();
 
         // Only one order import runs at a time; a manual run may wait for the running one.
-        if (!await b.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _importLock.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
 
@@ -155,7 +155,7 @@ public partial class AmazonManager
         }
         finally
         {
-            b.Release();
+            _importLock.Release();
         }
 
         return result;

@@ -35,7 +35,7 @@ public partial class AmazonManager
     public virtual async Task<AmazonRunResult> SyncPriceQuantityAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new AmazonRunResult();
-        if (!await d.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _priceQuantityLock.WaitAsync(waitForRun ? AmazonDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -68,7 +68,7 @@ public partial class AmazonManager
         }
         finally
         {
-            d.Release();
+            _priceQuantityLock.Release();
         }
 
         return result;
@@ -96,7 +96,7 @@ public partial class AmazonManager
             .Take(AmazonDefaults.MaxRowsPerAdminRequest)
             .ToList();
         result.Skipped = listingIds.Count - listings.Count;
-        if (!await d.WaitAsync(AmazonDefaults.ManualRunWait))
+        if (!await _priceQuantityLock.WaitAsync(AmazonDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -119,7 +119,7 @@ public partial class AmazonManager
         }
         finally
         {
-            d.Release();
+            _priceQuantityLock.Release();
         }
 
         return result;

@@ -25,7 +25,7 @@ public partial class AmazonManager
             .Take(AmazonDefaults.MaxRowsPerAdminRequest).ToList();
         result.Skipped = recordIds.Count - records.Count;
 
-        if (!await _jobLock.WaitAsync(AmazonDefaults.ManualRunWait))
+        if (!await _trackingLock.WaitAsync(AmazonDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -71,18 +71,18 @@ public partial class AmazonManager
         }
         finally
         {
-            _jobLock.Release();
+            _trackingLock.Release();
         }
 
         return result;
     }
 
-    private static readonly SemaphoreSlim a = new(1, 1);
-    private static readonly SemaphoreSlim b = new(1, 1);
-    private static readonly ConcurrentDictionary<int, bool> c = new();
-    private static readonly SemaphoreSlim d = new(1, 1);
+    private static readonly SemaphoreSlim _uploadLock = new(1, 1);
+    private static readonly SemaphoreSlim _importLock = new(1, 1);
+    private static readonly ConcurrentDictionary<int, bool> _restrictedDataTokenWarned = new();
+    private static readonly SemaphoreSlim _priceQuantityLock = new(1, 1);
     private static readonly ConcurrentDictionary<int, DateTime> _currencyErrorLoggedDates = new();
-    private static readonly SemaphoreSlim _jobLock = new(1, 1);
+    private static readonly SemaphoreSlim _trackingLock = new(1, 1);
     
     private async Task ErasePiiAddressAsync(int? addressId)
     {

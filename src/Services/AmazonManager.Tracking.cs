@@ -189,7 +189,7 @@ public partial class AmazonManager
     public virtual async Task<AmazonRunResult> SendTrackingAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new AmazonRunResult();
-        if (!await _jobLock.WaitAsync(waitForRun
+        if (!await _trackingLock.WaitAsync(waitForRun
                 ? AmazonDefaults.ManualRunWait
                 : TimeSpan.Zero))
         {
@@ -247,7 +247,7 @@ public partial class AmazonManager
         }
         finally
         {
-            _jobLock.Release();
+            _trackingLock.Release();
         }
 
         return result;
