@@ -649,12 +649,12 @@ public class AmazonDefaults
     /// <summary>
     /// Folder of the product panel view.
     /// </summary>
-    public static string ViewPath => $"{AdminViewPath}Product/";
+    public static string ProductViewPath => $"{AdminViewPath}Product/";
 
     /// <summary>
     /// Folder of the category panel view.
     /// </summary>
-    public static string Path => $"{AdminViewPath}Category/";
+    public static string CategoryViewPath => $"{AdminViewPath}Category/";
 
     /// <summary>
     /// View of the attribute mappings.
@@ -739,9 +739,7 @@ public class AmazonDefaults
     public static string UnitProperty => "unit";
     public static string CurrencyProperty => "currency";
     public static string LanguageTagProperty => "language_tag";
-    public static string MarketplaceProperty => "marketplace_id";
     public static string MarketplaceIdKey => "marketplace_id";
-    public static string UnscopedMarketplaceKey => "marketplace_id";
     public static string TypeProperty => "type";
     public static string NameProperty => "name";
     public static string MediaLocationProperty => "media_location";
@@ -753,7 +751,7 @@ public class AmazonDefaults
     public static string ProductDescriptionProperty => DescriptionAttribute;
     public static string BulletPointProperty => BulletPointAttribute;
     public static string ExternalProductIdProperty => "externally_assigned_product_identifier";
-    public static string BuiltInProduct => "supplier_declared_has_product_identifier_exemption";
+    public static string ProductIdentifierExemptionProperty => "supplier_declared_has_product_identifier_exemption";
     public static string MainProductImageProperty => "main_product_image_locator";
     public static string OtherProductImageProperty => "other_product_image_locator_";
     public static string RecommendedBrowseNodesProperty => "recommended_browse_nodes";
@@ -761,7 +759,7 @@ public class AmazonDefaults
     public static string FulfillmentAvailabilityProperty => "fulfillment_availability";
     public static string VariationThemeProperty => VariationThemeAttribute;
     public static string VariationThemeAttribute => "variation_theme";
-    public static string ChildParentageRelationshipProperty => "parentage_level";
+    public static string ParentageLevelProperty => "parentage_level";
     public static string ChildParentSkuRelationshipProperty => "child_parent_sku_relationship";
     public static string RelationshipTypeProperty => "child_relationship_type";
     public static string ParentSkuProperty => "parent_sku";
@@ -769,23 +767,15 @@ public class AmazonDefaults
     public const string BulletPointAttribute = "bullet_point";
 
     /// <summary>
-    /// Attributes left out of the change hash: price and quantity are sent by their own patches.
-    /// </summary>
-    public static string CppProperty => PurchasableOfferProperty;
-    public static string NotesProperty => FulfillmentAvailabilityProperty;
-
-    /// <summary>
     /// Parentage levels of a listing.
     /// </summary>
     public static string ParentageParent => "parent";
     public static string ParentageChild => "child";
-    public static string ParentRelationshipType => ParentageParent;
-    public static string ChildRelationshipType => ParentageChild;
 
     /// <summary>
     /// Path of the variation theme names in the schema of the variation_theme property.
     /// </summary>
-    public static string SchemaItems => "items.properties.name.enum";
+    public static string VariationThemeNamesPath => "items.properties.name.enum";
 
     /// <summary>
     /// Invariant format of numeric attribute values.

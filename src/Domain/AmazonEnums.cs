@@ -138,12 +138,4 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Domain
         Weight = 30,
         Dimensions = 40
     }
-
-    /// <summary>
-    /// Represents the parentage levels of a listing
-    /// </summary>
-    public static class AmazonParentageLevel
-    {
-        public const string Parent = "parent";
-    }
 }

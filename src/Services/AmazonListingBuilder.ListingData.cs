@@ -91,7 +91,7 @@ public partial class AmazonListingBuilder
 
         if (listing.IsParent)
         {
-            data.ParentageLevel = AmazonDefaults.ParentRelationshipType;
+            data.ParentageLevel = AmazonDefaults.ParentageParent;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);
 
@@ -105,7 +105,7 @@ public partial class AmazonListingBuilder
 
         if (listing.CombinationId > 0)
         {
-            data.ParentageLevel = AmazonDefaults.ChildRelationshipType;
+            data.ParentageLevel = AmazonDefaults.ParentageChild;
             data.ParentSku = context.ParentSku;
 
             data.VariationTheme = await GetVariationThemeAsync(product, context.SchemaThemes);

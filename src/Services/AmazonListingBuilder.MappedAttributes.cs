@@ -57,7 +57,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                     continue;
                 }
 
-                if (data.ParentageLevel == AmazonParentageLevel.Parent
+                if (data.ParentageLevel == AmazonDefaults.ParentageParent
                     && map.ProductField is AmazonProductField.Price or AmazonProductField.OldPrice)
                 {
                     data.MappingNotes.Add($"{amazonAttribute.Name} is not exported for a variation parent.");
@@ -247,7 +247,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 }
             }
 
-            if (data.ParentageLevel != AmazonParentageLevel.Parent)
+            if (data.ParentageLevel != AmazonDefaults.ParentageParent)
             {
                 var unmapped = mapping.Attributes.Values
                     .Where(attribute => attribute.IsRequired && !attribute.IsFilledByPlugin && !data.Sources.ContainsKey(attribute.Name) &&

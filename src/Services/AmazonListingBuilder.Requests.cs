@@ -126,7 +126,7 @@ public partial class AmazonListingBuilder
             entry[AmazonDefaults.LanguageTagProperty] = data.LanguageTag;
 
         if (attribute.HasMarketplaceId)
-            entry[AmazonDefaults.MarketplaceProperty] = data.MarketplaceId;
+            entry[AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId;
 
         return entry;
     }
@@ -162,11 +162,11 @@ public partial class AmazonListingBuilder
 
             if (data.ParentageLevel == AmazonDefaults.ParentageParent)
             {
-                attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageParent });
+                attributes[AmazonDefaults.ParentageLevelProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageParent });
             }
             else if (isChild)
             {
-                attributes[AmazonDefaults.ChildParentageRelationshipProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageChild });
+                attributes[AmazonDefaults.ParentageLevelProperty] = new JArray(new JObject { [AmazonDefaults.ValueProperty] = AmazonDefaults.ParentageChild });
                 attributes[AmazonDefaults.ChildParentSkuRelationshipProperty] = new JArray(new JObject
                 {
                     [AmazonDefaults.RelationshipTypeProperty] = "variation",
@@ -200,7 +200,7 @@ public partial class AmazonListingBuilder
                 {
                     [AmazonDefaults.ValueProperty] = bullet,
                     [AmazonDefaults.LanguageTagProperty] = data.LanguageTag,
-                    [AmazonDefaults.MarketplaceProperty] = data.MarketplaceId
+                    [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
                 }));
 
             if (data.ParentageLevel != AmazonDefaults.ParentageParent)
@@ -210,17 +210,17 @@ public partial class AmazonListingBuilder
                     {
                         [AmazonDefaults.TypeProperty] = data.GtinType,
                         [AmazonDefaults.ValueProperty] = data.Gtin,
-                        [AmazonDefaults.MarketplaceProperty] = data.MarketplaceId
+                        [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
                     });
                 else if (data.IdentifierExemption)
-                    attributes[AmazonDefaults.BuiltInProduct] = Marketplaced(new JValue(true), data);
+                    attributes[AmazonDefaults.ProductIdentifierExemptionProperty] = Marketplaced(new JValue(true), data);
             }
 
             if (!string.IsNullOrWhiteSpace(data.MainImageUrl))
                 attributes[AmazonDefaults.MainProductImageProperty] = new JArray(new JObject
                 {
                     [AmazonDefaults.MediaLocationProperty] = data.MainImageUrl,
-                    [AmazonDefaults.MarketplaceProperty] = data.MarketplaceId
+                    [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
                 });
 
             var image = 1;
@@ -228,7 +228,7 @@ public partial class AmazonListingBuilder
                 attributes[$"{AmazonDefaults.OtherProductImageProperty}{image++}"] = new JArray(new JObject
                 {
                     [AmazonDefaults.MediaLocationProperty] = url,
-                    [AmazonDefaults.MarketplaceProperty] = data.MarketplaceId
+                    [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
                 });
 
             if (!string.IsNullOrWhiteSpace(data.BrowseNodeId))
@@ -272,8 +272,8 @@ public partial class AmazonListingBuilder
     {
         var hashed = (JObject)request.Attributes.DeepClone();
 
-        hashed.Remove(AmazonDefaults.CppProperty);
-        hashed.Remove(AmazonDefaults.NotesProperty);
+        hashed.Remove(AmazonDefaults.PurchasableOfferProperty);
+        hashed.Remove(AmazonDefaults.FulfillmentAvailabilityProperty);
 
         var json = JsonConvert.SerializeObject(new { request.ProductType, request.Requirements, Attributes = hashed }, Formatting.None);
 

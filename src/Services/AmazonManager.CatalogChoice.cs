@@ -25,7 +25,7 @@ public partial class AmazonManager
             .ToList();
         if (!entries.Any())
         {
-            entries = rows.OfType<JObject>().Where(entry => entry[AmazonDefaults.UnscopedMarketplaceKey] == null).ToList();
+            entries = rows.OfType<JObject>().Where(entry => entry[AmazonDefaults.MarketplaceIdKey] == null).ToList();
         }
 
         return entries

@@ -242,7 +242,7 @@ public partial class AmazonManager
                     schema.RequiredAttributes.Add(name);
             }
         if (root["properties"]?[AmazonDefaults.VariationThemeAttribute] is JToken enums &&
-            enums.SelectTokens(AmazonDefaults.SchemaItems).OfType<JArray>().FirstOrDefault() is JArray themes)
+            enums.SelectTokens(AmazonDefaults.VariationThemeNamesPath).OfType<JArray>().FirstOrDefault() is JArray themes)
             foreach (var theme in themes)
             {
                 var themeName = theme?.ToString();

@@ -45,7 +45,7 @@ public partial class AmazonManager
             {
                 GtinType? gtinType;
                 var gtin = _listingBuilder.GetEffectiveGtin(account, productById.GetValueOrDefault(listing.ProductId), combinationById.GetValueOrDefault(listing.CombinationId), out gtinType);
-                return gtin != null && gtinType != null ? ((string)gtin, gtinType.Value.ToDbValue()) : ((string, string)?)null;
+                return gtin != null && gtinType != null ? ((string)gtin, gtinType.Value.ToIdentifierType()) : ((string, string)?)null;
             }).Where(gtin => gtin != null).Select(gtin => (gtin!.Value.Item1, gtin!.Value.Item2)).ToList();
             if (gtins.Any()) (catalogItems, skuByGtin) = await FindCatalogItemsByGtinAsync(account, gtins);
         }

@@ -20,6 +20,6 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Domain.Lookups
         /// <summary>
         /// Gets the catalog identifiersType value
         /// </summary>
-        public static string ToDbValue(this GtinType type) => type.ToString().ToUpperInvariant();
+        public static string ToIdentifierType(this GtinType type) => type.ToString().ToUpperInvariant();
     }
 }

@@ -87,6 +87,6 @@ public class AmazonCategoryPanelViewComponent : NopViewComponent
 
         ViewBag.HideCategoryBlock = await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(), AmazonDefaults.HideCategoryBlock);
 
-        return View(AmazonDefaults.Path + "CategoryPanel.cshtml", categoryPanelModel);
+        return View(AmazonDefaults.CategoryViewPath + "CategoryPanel.cshtml", categoryPanelModel);
     }
 }

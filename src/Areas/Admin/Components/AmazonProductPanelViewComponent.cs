@@ -129,7 +129,7 @@ public class AmazonProductPanelViewComponent : NopViewComponent
 
         ViewBag.HideProductBlock = await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(), AmazonDefaults.HideProductBlock);
 
-        return View(AmazonDefaults.ViewPath + "ProductPanel.cshtml", model);
+        return View(AmazonDefaults.ProductViewPath + "ProductPanel.cshtml", model);
     }
 
     #endregion
