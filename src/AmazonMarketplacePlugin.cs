@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Marketplace.Amazon.Logger;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.ScheduleTasks;
@@ -134,7 +133,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon
                     await _scheduleTaskService.DeleteTaskAsync(task);
             }
 
-            await InstallLocaleResources.UnInstallAsync("PLACEHOLDER");
+            await InstallLocaleResources.UnInstallAsync();
 
             await base.UninstallAsync();
         }

@@ -32,7 +32,7 @@ public class AttributeMappingMigration : Migration
         if (!Schema.Table(ProductTypeTableName).Column(nameof(AmazonProductType.AccountId)).Exists())
             Create.TableFor<AmazonProductType>();
 
-        if (!Schema.Table(AttributeMapTableName).Column(nameof(AmazonProductType.AccountId)).Exists())
+        if (!Schema.Table(AttributeMapTableName).Column(nameof(AmazonAttributeMap.AccountId)).Exists())
             Create.TableFor<AmazonAttributeMap>();
 
         if (!Schema.Table(AttributeValueMapTableName).Column(nameof(AmazonAttributeValueMap.AttributeMapId)).Exists())

@@ -9,12 +9,12 @@ public class BaseNameCompatibility : INameCompatibility
 {
     public Dictionary<Type, string> TableNames => new Dictionary<Type, string>
     {
-        {typeof(AmazonAccount), "ZENDATRA_AmazonMarketplace_Account"},
-        {typeof(AmazonCategoryMap), "ZENDATRA_AmazonMarketplace_CategoryMap"},
-        {typeof(AmazonListing), "ZENDATRA_AmazonMarketplace_Listing"},
-        {typeof(AmazonOrder), "ZENDATRA_AmazonMarketplace_Order"},
-        {typeof(AmazonOrderItem), "ZENDATRA_AmazonMarketplace_OrderItem"},
-        {typeof(AmazonLog), "ZENDATRA_AmazonMarketplace_Log"},
+        {typeof(AmazonAccount), SchemaMigration.AccountTableName},
+        {typeof(AmazonCategoryMap), SchemaMigration.CategoryMapTableName},
+        {typeof(AmazonListing), SchemaMigration.ListingTableName},
+        {typeof(AmazonOrder), SchemaMigration.OrderTableName},
+        {typeof(AmazonOrderItem), SchemaMigration.OrderItemTableName},
+        {typeof(AmazonLog), SchemaMigration.LogTableName},
         {typeof(AmazonProductType), AttributeMappingMigration.ProductTypeTableName},
         {typeof(AmazonAttributeMap), AttributeMappingMigration.AttributeMapTableName},
         {typeof(AmazonAttributeValueMap), AttributeMappingMigration.AttributeValueMapTableName}

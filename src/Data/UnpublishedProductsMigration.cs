@@ -1,4 +1,5 @@
 using FluentMigrator;
+using MelveVo.Plugin.Marketplace.Amazon.Domain;
 using Nop.Data.Migrations;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Data;
@@ -11,8 +12,8 @@ public class UnpublishedProductsMigration : Migration
 {
     public override void Up()
     {
-        const string tableName = "ZENDATRA_AmazonMarketplace_Account";
-        const string columnName = "ListUnpublishedProducts";
+        const string tableName = SchemaMigration.AccountTableName;
+        const string columnName = nameof(AmazonAccount.ListUnpublishedProducts);
 
         if (Schema.Table(tableName).Exists() && !Schema.Table(tableName).Column(columnName).Exists())
         {

@@ -95,7 +95,6 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         if (salesNode is not null)
         {
             var deliveriesMenuItem = await CreateMenuItemAsync("Amazon Deliveries", AmazonDefaults.OrdersListRoute, "Deliveries");
-            deliveriesMenuItem.IconClass = "far fa-circle";
             deliveriesMenuItem.PermissionNames = new List<string> { StandardPermission.Configuration.MANAGE_PLUGINS };
 
             if (!salesNode.InsertAfter("Orders", deliveriesMenuItem))

@@ -46,10 +46,7 @@ public class NopStartup : INopStartup
         services.AddScoped<TestDataPlugin>();
         
         // adding logger
-        services.AddScoped<ZENDATRALogger>(_ =>
-        {
-            return new ZENDATRALogger(true);
-        });
+        services.AddScoped(_ => new ZENDATRALogger(true));
     }
 
     /// <summary>
