@@ -118,7 +118,7 @@ public class AmazonAccountService
     /// <returns>A task that represents the asynchronous operation.</returns>
     public virtual async Task UpdateAccountAsync(AmazonAccount account)
     {
-        account.UpdatedOnUtc = System.DateTime.UtcNow;
+        account.UpdatedOnUtc = DateTime.UtcNow;
         await _accountRepository.UpdateAsync(account);
     }
 

@@ -12,19 +12,10 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services;
 /// </summary>
 public class AmazonAttributeMapService
 {
-    /// <summary>
-    /// Gets or sets the repository
-    /// </summary>
     protected readonly IRepository<AmazonAttributeMap> _attributeMapRepository;
 
-    /// <summary>
-    /// Gets or sets the repository
-    /// </summary>
     protected readonly IRepository<AmazonAttributeValueMap> _attributeValueMapRepository;
 
-    /// <summary>
-    /// Gets or sets the repository
-    /// </summary>
     protected readonly IRepository<AmazonProductType> _productTypeRepository;
 
     private readonly Dictionary<string, AttributeMapping> _mappingCache = new(StringComparer.InvariantCultureIgnoreCase);
@@ -42,7 +33,7 @@ public class AmazonAttributeMapService
     }
 
     /// <summary>
-    /// Gets the by product type
+    /// Gets the account's stored product type definition by product type name
     /// </summary>
     /// <returns>A task that represents the asynchronous operation</returns>
     public virtual async Task<AmazonProductType> GetProductTypeAsync(int accountId, string productType)
@@ -115,7 +106,7 @@ public class AmazonAttributeMapService
     }
 
     /// <summary>
-    /// Gets the by product type
+    /// Gets the account's attribute maps of a product type, each with its value maps
     /// </summary>
     /// <returns>A task that represents the asynchronous operation</returns>
     public virtual async Task<IList<(AmazonAttributeMap Map, IDictionary<int, string> Values)>> GetAttributeMapsAsync(int accountId, string productType)
@@ -141,7 +132,7 @@ public class AmazonAttributeMapService
     }
 
     /// <summary>
-    /// Saves the by product type
+    /// Saves the account's attribute maps of a product type with their value maps, replacing the existing ones
     /// </summary>
     /// <returns>A task that represents the asynchronous operation</returns>
     public virtual async Task SaveAttributeMapsAsync(int accountId, string productType, IList<(AmazonAttributeMap Map, IDictionary<int, string> Values)> maps)
@@ -224,7 +215,7 @@ public class AmazonAttributeMapService
     }
 
     /// <summary>
-    /// Deletes the by account
+    /// Deletes the account's attribute maps, value maps and product types
     /// </summary>
     /// <returns>A task that represents the asynchronous operation</returns>
     public virtual async Task DeleteByAccountAsync(int accountId)

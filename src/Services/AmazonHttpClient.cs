@@ -696,7 +696,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 ["marketplaceIds"] = account.MarketplaceId,
             };
 
-            return await SendAsync<ProductTypeList>(account, HttpMethod.Get, AmazonDefaults.ProductTypesPath, query, timeout: TimeSpan.FromSeconds(60));
+            return await SendAsync<ProductTypeList>(account, HttpMethod.Get, AmazonDefaults.ProductTypesPath, query, timeout: TimeSpan.FromSeconds(AmazonDefaults.RequestTimeoutSeconds));
         }
 
         /// <summary>
@@ -851,7 +851,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
             if (account.UseSandbox)
             {
                 query["MarketplaceIds"] = AmazonDefaults.SandboxMarketplaceId;
-                query["OrderStatuses"] = "Unshipped";
+                query["OrderStatuses"] = AmazonDefaults.OrderStatusUnshipped;
             }
             else if (string.IsNullOrEmpty(nextToken))
             {

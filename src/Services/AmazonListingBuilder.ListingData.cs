@@ -83,11 +83,11 @@ public partial class AmazonListingBuilder
 
             // Only as many other images get a source as there are slots.
             for (var i = 1; i <= Math.Min(otherImageUrls.Count, AmazonDefaults.MaxOtherImages); i++)
-                data.Sources[$"other_product_image_locator_{i}"] = $"The product's #{i + 1} picture";
+                data.Sources[$"{AmazonDefaults.OtherProductImageProperty}{i}"] = $"The product's #{i + 1} picture";
         }
 
         if (!string.IsNullOrWhiteSpace(data.BrowseNodeId))
-            data.Sources["recommended_browse_nodes"] = "The browse node configured for the product's Amazon category";
+            data.Sources[AmazonDefaults.RecommendedBrowseNodesProperty] = "The browse node configured for the product's Amazon category";
 
         if (listing.IsParent)
         {
@@ -124,10 +124,10 @@ public partial class AmazonListingBuilder
 
         if (gtin is not null)
         {
-            data.Gtin = gtin.Value.Item1;
-            data.GtinType = gtin.Value.Item2;
+            data.Gtin = gtin.Value.Value;
+            data.GtinType = gtin.Value.Type;
 
-            data.Sources[AmazonDefaults.ExternalProductIdProperty] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Item2.ToUpperInvariant()}, sanitized of non-numeric characters";
+            data.Sources[AmazonDefaults.ExternalProductIdProperty] = $"The {(ClassifyGtin(context.Combination?.Gtin) is not null ? "combination's" : "product's")} {gtin.Value.Type.ToUpperInvariant()}, sanitized of non-numeric characters";
         }
         else
         {
@@ -136,7 +136,7 @@ public partial class AmazonListingBuilder
             data.IdentifierExemption = account.ListProductsWithoutGtin;
 
             if (data.IdentifierExemption)
-                data.Sources["supplier_declared_has_product_identifier_exemption"] = "The account's setting to list products without a GTIN";
+                data.Sources[AmazonDefaults.ProductIdentifierExemptionProperty] = "The account's setting to list products without a GTIN";
         }
 
         await PrepareOfferAsync(data, context);

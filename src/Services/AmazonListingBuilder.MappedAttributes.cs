@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 data.MappingNotes.Add($"Optional attribute mappings are not defined for '{data.ProductType}'.");
 
             IList<(int AttributeId, ProductSpecificationAttribute Assignment, SpecificationAttributeOption Option)> productAttributes = null;
-            foreach (var (map, localizedValues) in mapping.Maps)
+            foreach (var (map, valueMaps) in mapping.Maps)
             {
                 if (!mapping.Attributes.TryGetValue(map.AmazonAttribute ?? string.Empty, out var amazonAttribute))
                 {
@@ -128,9 +128,9 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                             var text = StripHtml(value, isBulletPoint);
                             values.Add((text, $"\"{text}\""));
                         }
-                        else if (localizedValues.TryGetValue(option.Id, out var customValue))
+                        else if (valueMaps.TryGetValue(option.Id, out var amazonValue))
                         {
-                            values.Add((customValue, $"\"{option.Name}\"=\"{customValue}\""));
+                            values.Add((amazonValue, $"\"{option.Name}\"=\"{amazonValue}\""));
                         }
                         else
                         {

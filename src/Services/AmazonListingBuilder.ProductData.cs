@@ -28,7 +28,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// <param name="product">The product.</param>
         /// <param name="combination">Selected combination.</param>
         /// <returns>Amazon identifier information or <c>null</c>.</returns>
-        public virtual (string Value, string Type, string Error)? GetGtin(Product product, ProductAttributeCombination combination)
+        public virtual (string Value, string Type, string ExemptionType)? GetGtin(Product product, ProductAttributeCombination combination)
         {
             //combination gtin takes precedence over the parent product gtin
             return ClassifyGtin(combination?.Gtin) ?? ClassifyGtin(product.Gtin);

@@ -55,15 +55,15 @@ public partial class AmazonListingBuilder
 
     protected static JArray Localized(string value, AmazonListingData data) => new(new JObject
     {
-        ["value"] = value,
-        ["language_tag"] = data.LanguageTag,
-        ["marketplace_id"] = data.MarketplaceId
+        [AmazonDefaults.ValueProperty] = value,
+        [AmazonDefaults.LanguageTagProperty] = data.LanguageTag,
+        [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
     });
 
     protected static JArray Marketplaced(JToken value, AmazonListingData data) => new(new JObject
     {
-        ["value"] = value,
-        ["marketplace_id"] = data.MarketplaceId
+        [AmazonDefaults.ValueProperty] = value,
+        [AmazonDefaults.MarketplaceIdKey] = data.MarketplaceId
     });
 
     protected static JArray FulfillmentAvailability(int quantity, int handlingDays) => new(new JObject
@@ -76,8 +76,8 @@ public partial class AmazonListingBuilder
     protected static JArray PurchasableOffer(decimal price, string currencyCode, string marketplaceId) => new(new JObject
     {
         ["audience"] = "ALL",
-        ["currency"] = currencyCode,
-        ["marketplace_id"] = marketplaceId,
+        [AmazonDefaults.CurrencyProperty] = currencyCode,
+        [AmazonDefaults.MarketplaceIdKey] = marketplaceId,
         ["our_price"] = new JArray(new JObject
         {
             ["schedule"] = new JArray(new JObject { ["value_with_tax"] = price })
@@ -347,19 +347,19 @@ public partial class AmazonListingBuilder
         {
             case "boolean":
                 {
-                    var flag = option?.Value ?? text.ToLowerInvariant();
+                    var booleanText = option?.Value ?? text.ToLowerInvariant();
 
-                    if (flag is "true" or "yes" or "1" or "y" or "on" or "enabled" or "active" or "checked" or "x")
+                    if (booleanText is "true" or "yes" or "1" or "y" or "on" or "enabled" or "active" or "checked" or "x")
                         return (true, null);
 
-                    if (flag is "false" or "no" or "0" or "n" or "off" or "disabled")
+                    if (booleanText is "false" or "no" or "0" or "n" or "off" or "disabled")
                         return (false, null);
 
                     return (null, $"'{text}' is not a boolean value");
                 }
 
             case "number":
-            case "integer":
+            case ProductTypeAttributeInfo.TypeInteger:
                 {
                     var match = Regex.Match(text, @"-?\d+(?:[.,]\d+)?");
 
@@ -369,7 +369,7 @@ public partial class AmazonListingBuilder
                         return (null, $"'{text}' is not a number");
                     }
 
-                    if (attribute.ValueType == "integer")
+                    if (attribute.ValueType == ProductTypeAttributeInfo.TypeInteger)
                     {
                         if (number != decimal.Truncate(number))
                             return (null, $"'{text}' is not a whole number");

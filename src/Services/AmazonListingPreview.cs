@@ -12,7 +12,7 @@ public class AmazonListingPreview
 
     public string? Error { get; set; }
 
-    public Nop.Core.Domain.Catalog.Product? Product { get; set; }
+    public Product? Product { get; set; }
 
     public ProductAttributeCombination? Combination { get; set; }
 

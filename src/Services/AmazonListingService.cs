@@ -323,7 +323,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         }
 
         /// <summary>
-        /// Gets submitted listings, and listed or live listings whose last Amazon status check
+        /// Gets submitted listings, and active or inactive listings whose last Amazon status check
         /// is older than <paramref name="checkedBeforeUtc"/> or missing.
         /// </summary>
         /// <param name="accountId">Account identifier.</param>
@@ -372,7 +372,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// Gets listing counts grouped by account and status.
         /// </summary>
         /// <returns>Counts per account and status.</returns>
-        public virtual async Task<IList<(int AccountId, AmazonListingStatus StatusId, int Count)>> GetStatusCountsAsync()
+        public virtual async Task<IList<(int AccountId, AmazonListingStatus Status, int Count)>> GetStatusCountsAsync()
         {
             var counts = await _listingRepository.Table
                 .GroupBy(listing => new { listing.AccountId, listing.StatusId })

@@ -81,8 +81,8 @@ public class AmazonLogService
                 LogLevel = logLevel,
                 OrderId = orderId,
                 ProductId = productId,
-                Sku = Nop.Core.CommonHelper.EnsureMaximumLength(sku, 400),
-                Message = Nop.Core.CommonHelper.EnsureMaximumLength(message, 4000),
+                Sku = CommonHelper.EnsureMaximumLength(sku, 400),
+                Message = CommonHelper.EnsureMaximumLength(message, 4000),
                 Details = Truncate(details, AmazonDefaults.MaxLoggedBodyLength),
                 CreatedOnUtc = DateTime.UtcNow
             });

@@ -10,7 +10,6 @@ using Nop.Core.Domain.Directory;
 using Nop.Data;
 using Nop.Services.Catalog;
 using Nop.Services.Directory;
-using Task = System.Threading.Tasks.Task;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Services
 {

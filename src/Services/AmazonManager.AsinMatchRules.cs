@@ -34,12 +34,12 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 specificationValues = new Dictionary<string, IList<string>>();
 
             var attributeGroups = asinMatchAttributePairs
-                .Where(pair => !string.IsNullOrWhiteSpace(pair.amazonIdentifierTypeId))
-                .GroupBy(pair => pair.amazonIdentifierTypeId)
+                .Where(pair => !string.IsNullOrWhiteSpace(pair.amazonAttribute))
+                .GroupBy(pair => pair.amazonAttribute)
                 .ToDictionary(
                     group => group.Key,
                     group => (IList<string>)group
-                        .SelectMany(pair => (specificationValues.TryGetValue(pair.attribute, out var values) ? values : null)
+                        .SelectMany(pair => (specificationValues.TryGetValue(pair.specificationAttribute, out var values) ? values : null)
                             ?? new List<string> { string.Empty })
                         .Where(value => !string.IsNullOrWhiteSpace(value))
                         .ToList());
@@ -53,9 +53,9 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                 result.Add((packQuantityAttribute, rawValues, SplitByLine: true));
             }
 
-            foreach (var (dropdownValue, rawValues) in attributeGroups
+            foreach (var (ruleName, rawValues) in attributeGroups
                 .Where(pair => !AmazonDefaults.PackQuantityAttributes.Contains(pair.Key)))
-                result.Add((dropdownValue, rawValues, SplitByLine: false));
+                result.Add((ruleName, rawValues, SplitByLine: false));
 
             return result;
         }

@@ -14,7 +14,7 @@ public partial class AmazonManager
     /// </summary>
     internal static IList<string> GetCatalogValues(AmazonAccount account, CatalogItem item, string attribute)
     {
-        (var group, string path) = ParseAmazonAttribute(attribute);
+        var (group, path) = ParseAmazonAttribute(attribute);
         if (string.IsNullOrEmpty(group) || item?.Attributes?[group] is not JArray rows)
         {
             return new List<string>();
@@ -100,7 +100,7 @@ public partial class AmazonManager
         }
 
         var rulesDescription = string.Join(", ", rules.Select(rule => rule.Name + ": " + FormatRuleValues(rule.Values)));
-        var candidatesDescription = string.Join("; ", scored.Select(result => $"{result.Item.Asin}:{result.Score}"));
+        var candidatesDescription = string.Join("; ", scored.Select(candidate => $"{candidate.Item.Asin}:{candidate.Score}"));
 
         var message = exactWinners.Count != 0
             ? $"GTIN {gtin} matched {exactWinners.Count} catalog ASINs for rules: {rulesDescription} [{candidatesDescription}]"

@@ -69,7 +69,7 @@ public partial class AmazonManager
                 traits.Add("required");
             if (attribute.IsConditionallyRequired)
                 traits.Add("conditionally required");
-            if (!string.IsNullOrEmpty(attribute.ValuePart) && attribute.ValuePart != "value")
+            if (!string.IsNullOrEmpty(attribute.ValuePart) && attribute.ValuePart != AmazonDefaults.ValueProperty)
                 traits.Add("part " + attribute.ValuePart);
             if (attribute.HasCurrency)
                 traits.Add("currency");
@@ -219,7 +219,7 @@ public partial class AmazonManager
     protected async Task<IList<AmazonAccount>> GetActiveAccountsAsync(int? accountId = null, Func<AmazonAccount, bool> predicate = null)
     {
         var accounts = (await _accountService.GetAllAccountsAsync(activeOnly: true))
-            .Where(account => !(accountId > 0) || account.Id == accountId.Value);
+            .Where(account => accountId is not > 0 || account.Id == accountId.Value);
         return accounts.Where(account => predicate == null || predicate(account)).ToList();
     }
 
@@ -241,8 +241,8 @@ public partial class AmazonManager
                 if (!string.IsNullOrWhiteSpace(name))
                     schema.RequiredAttributes.Add(name);
             }
-        if (root["properties"]?[AmazonDefaults.VariationThemeAttribute] is JToken enums &&
-            enums.SelectTokens(AmazonDefaults.VariationThemeNamesPath).OfType<JArray>().FirstOrDefault() is JArray themes)
+        if (root["properties"]?[AmazonDefaults.VariationThemeAttribute] is JToken themeProperty &&
+            themeProperty.SelectTokens(AmazonDefaults.VariationThemeNamesPath).OfType<JArray>().FirstOrDefault() is JArray themes)
             foreach (var theme in themes)
             {
                 var themeName = theme?.ToString();

@@ -7,19 +7,19 @@ public partial class AmazonManager
 {
 	#region Methods
 
-	public async Task<(string storeName, string validationError, string validationWarning)> TestConnectionAsync(AmazonAccount account)
+	public async Task<(string StoreName, string ValidationError, string ValidationWarning)> TestConnectionAsync(AmazonAccount account)
 	{
 		ArgumentNullException.ThrowIfNull(account);
 
 		var marketplace = AmazonAccountService.GetMarketplace(account);
 		if (!AmazonAccountService.HasCredentials(account) || marketplace is null)
-			return (StoreName: null, ValidationError: AmazonResources.LACMSG_AccountValidationRequired, ValidationWarning: null);
+			return (StoreName: null, ValidationError: AmazonResources.AccountValidationRequired, ValidationWarning: null);
 
 		var response = await _amazonHttpClient.GetMarketplaceParticipationsAsync(account);
 		if (!response.IsSuccess)
 		{
 			await _logService.LogAsync(account, AmazonLogType.Connection, AmazonLogLevel.Error,
-				$"{AmazonResources.LACMSG_MarketplaceValidationFailurePrefix}{response.Error}", response.FormatDetails());
+				$"{AmazonResources.ConnectionCheckFailedPrefix}{response.Error}", response.FormatDetails());
 
 			return (StoreName: null, ValidationError: response.Error, ValidationWarning: null);
 		}
@@ -30,30 +30,30 @@ public partial class AmazonManager
 
 		if (!account.UseSandbox && participation?.Participation?.IsParticipating != true)
 		{
-			var participatingMarketplaces = string.Join(AmazonResources.LACMSG_TextSeparator,
+			var participatingMarketplaces = string.Join(AmazonResources.TextSeparator,
 				response.Data?.Payload?
 					.Where(item => item.Participation?.IsParticipating == true)
 					.Select(item => $"{item.Marketplace?.CountryCode} ({item.Marketplace?.Id})") ?? []);
 
-			var error = $"{AmazonResources.LACMSG_MarketplaceParticipationErrorPrefix}{marketplace.DisplayName}{AmazonResources.LACMSG_MarketplaceParticipationErrorMiddle}{account.MarketplaceId}{AmazonResources.LACMSG_MarketplaceParticipationErrorSuffix}{participatingMarketplaces}";
+			var error = $"{AmazonResources.MarketplaceParticipationErrorPrefix}{marketplace.DisplayName}{AmazonResources.MarketplaceParticipationErrorMiddle}{account.MarketplaceId}{AmazonResources.MarketplaceParticipationErrorSuffix}{participatingMarketplaces}";
 			await _logService.LogAsync(account, AmazonLogType.Connection, AmazonLogLevel.Error, error, response.FormatDetails());
 			return (StoreName: null, ValidationError: error, ValidationWarning: null);
 		}
 
 		var storeName = participation?.StoreName ?? response.Data?.Payload?.FirstOrDefault()?.StoreName;
 		var warning = participation?.Participation?.HasSuspendedListings == true
-			? $"{AmazonResources.LACMSG_SuspendedListingsWarningPrefix}{marketplace.DisplayName}{AmazonResources.LACMSG_SuspendedListingsWarningSuffix}"
+			? $"{AmazonResources.SuspendedListingsWarningPrefix}{marketplace.DisplayName}{AmazonResources.SuspendedListingsWarningSuffix}"
 			: null;
 
 		var productTypesResponse = await _amazonHttpClient.SearchProductTypesAsync(account, "*", null);
 		if (!productTypesResponse.IsSuccess)
 		{
-			warning = $"{warning}{AmazonResources.LACMSG_ProductTypesValidationWarning}{productTypesResponse.Error}";
+			warning = $"{warning}{AmazonResources.ProductTypeSearchWarning}{productTypesResponse.Error}";
 			await _logService.LogAsync(account, AmazonLogType.Connection, AmazonLogLevel.Warning, warning, productTypesResponse.FormatDetails());
 		}
 
 		await _logService.LogAsync(account, AmazonLogType.Connection, AmazonLogLevel.Success,
-			$"{AmazonResources.LACMSG_ConnectedStorePrefix}{storeName}{AmazonResources.LACMSG_ConnectedStoreFrom}{marketplace.DisplayName}", response.FormatDetails());
+			$"{AmazonResources.ConnectedStorePrefix}{storeName}{AmazonResources.ConnectedStoreOn}{marketplace.DisplayName}", response.FormatDetails());
 
 		return (StoreName: storeName, ValidationError: null, ValidationWarning: string.IsNullOrWhiteSpace(warning) ? null : warning.Trim());
 	}

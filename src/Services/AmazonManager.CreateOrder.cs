@@ -32,10 +32,10 @@ public partial class AmazonManager
         var amazonOrderId = amazonOrder.AmazonOrderId.Trim();
         var isFba = IsFbaOrder(amazonOrder);
         var (orderStatus, paymentStatus, shippingStatus) = MapOrderStatus(amazonOrder);
-        var (amazonItems, itemsError) = await GetAllOrderItemsAsync(account, amazonOrderId);
+        var (amazonItems, failedResponse) = await GetAllOrderItemsAsync(account, amazonOrderId);
 
-        if (itemsError is not null)
-            throw new NopException(AmazonErrorMessages.For_AMAZON1017 + itemsError.Error);
+        if (failedResponse is not null)
+            throw new NopException(AmazonErrorMessages.For_AMAZON1017 + failedResponse.Error);
 
         amazonItems = [.. amazonItems.Where(item => item.QuantityOrdered > 0)];
         if (!amazonItems.Any())

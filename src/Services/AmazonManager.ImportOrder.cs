@@ -25,8 +25,8 @@ public partial class AmazonManager
         var changed = false;
         switch (amazonOrder.OrderStatus)
         {
-            case "Unshipped":
-            case "PartiallyShipped":
+            case AmazonDefaults.OrderStatusUnshipped:
+            case AmazonDefaults.OrderStatusPartiallyShipped:
                 if (order.OrderStatus != OrderStatus.Cancelled)
                 {
                     if (order.PaymentStatus != PaymentStatus.Paid)
@@ -40,14 +40,14 @@ public partial class AmazonManager
                         order.OrderStatus = OrderStatus.Processing;
                         changed = true;
                     }
-                    if (amazonOrder.OrderStatus == "PartiallyShipped" && order.ShippingStatus == ShippingStatus.NotYetShipped)
+                    if (amazonOrder.OrderStatus == AmazonDefaults.OrderStatusPartiallyShipped && order.ShippingStatus == ShippingStatus.NotYetShipped)
                     {
                         order.ShippingStatus = ShippingStatus.PartiallyShipped;
                         changed = true;
                     }
                 }
                 break;
-            case "Shipped":
+            case AmazonDefaults.OrderStatusShipped:
                 if (order.OrderStatus != OrderStatus.Cancelled)
                 {
                     if (order.PaymentStatus != PaymentStatus.Paid)
@@ -73,7 +73,7 @@ public partial class AmazonManager
                     }
                 }
                 break;
-            case "Canceled":
+            case AmazonDefaults.OrderStatusCanceled:
             case "Cancelled":
                 record.TrackingStatus = AmazonTrackingStatus.NotRequired;
                 if (order.OrderStatus != OrderStatus.Cancelled)

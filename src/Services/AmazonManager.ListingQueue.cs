@@ -109,7 +109,7 @@ public partial class AmazonManager
     protected static string? SerializeIssues(IList<ListingsIssue>? issues)
     {
         return issues?.Any() ?? false
-            ? JsonConvert.SerializeObject(issues, Newtonsoft.Json.Formatting.Indented)
+            ? JsonConvert.SerializeObject(issues, Formatting.Indented)
             : null;
     }
 

@@ -18,7 +18,7 @@ public partial class AmazonManager
     /// </summary>
     /// <param name="account">The account behind the listing</param>
     /// <param name="listing">The listing that is read</param>
-    /// <returns>An empty string in case of success, an error message otherwise</returns>
+    /// <returns>null in case of success, an error message otherwise</returns>
     protected virtual async Task<string> RefreshListingAsync(AmazonAccount account, AmazonListing listing)
     {
         var response = await _amazonHttpClient.GetListingsItemAsync(account, listing.Sku);
@@ -104,12 +104,12 @@ public partial class AmazonManager
     /// </summary>
     /// <param name="account">The account behind the listing</param>
     /// <param name="listing">The listing that is deleted</param>
-    /// <returns>An empty string in case of success, an error message otherwise</returns>
+    /// <returns>null in case of success, an error message otherwise</returns>
     protected virtual async Task<string> RemoveListingAsync(AmazonAccount account, AmazonListing listing)
     {
         var response = await _amazonHttpClient.DeleteListingsItemAsync(account, listing.Sku);
 
-        if (response.StatusCode != 404 && (!response.IsSuccess || !string.Equals(response.Data?.Status, "ACCEPTED", StringComparison.InvariantCultureIgnoreCase)))
+        if (response.StatusCode != 404 && (!response.IsSuccess || !string.Equals(response.Data?.Status, AmazonSubmissionStatus.Accepted, StringComparison.InvariantCultureIgnoreCase)))
         {
             var error = !response.IsSuccess ? response.Error : (FormatFirstError(response.Data?.Issues) ?? "Submission " + response.Data?.Status);
 

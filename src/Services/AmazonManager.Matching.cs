@@ -77,26 +77,26 @@ public partial class AmazonManager
     /// </summary>
     protected static string FormatListingDiagnostics(AmazonListingData data)
     {
-        var sb = string.Empty;
+        var diagnostics = string.Empty;
 
         if (data == null)
-            return sb;
+            return diagnostics;
 
         if (data.Warnings.Any())
         {
-            sb += $"Mapping warnings:{Environment.NewLine}" +
+            diagnostics += $"Mapping warnings:{Environment.NewLine}" +
                 string.Concat(data.Warnings.Select(warning => $"- {warning}{Environment.NewLine}")) +
                 Environment.NewLine;
         }
 
         if (data.MappingNotes.Any())
         {
-            sb += $"Applied product type {data.ProductType}:{Environment.NewLine}" +
+            diagnostics += $"Applied product type {data.ProductType}:{Environment.NewLine}" +
                 string.Concat(data.MappingNotes.Select(note => $"- {note}{Environment.NewLine}")) +
                 Environment.NewLine;
         }
 
-        return sb;
+        return diagnostics;
     }
 
     /// <summary>
@@ -123,12 +123,12 @@ public partial class AmazonManager
     /// Lookup failures are reported per GTIN.
     /// </summary>
     protected virtual async Task<(IDictionary<string, IList<CatalogItem>> ItemsByGtin, IDictionary<string, string> Errors)>
-        FindCatalogItemsByGtinAsync(AmazonAccount account, IList<(string Digits, string Sku)> gtins)
+        FindCatalogItemsByGtinAsync(AmazonAccount account, IList<(string Digits, string Type)> gtins)
     {
         var itemsByGtin = new Dictionary<string, IList<CatalogItem>>();
         var errors = new Dictionary<string, string>();
 
-        foreach (var group in gtins.DistinctBy(gtin => gtin.Digits).GroupBy(gtin => gtin.Sku))
+        foreach (var group in gtins.DistinctBy(gtin => gtin.Digits).GroupBy(gtin => gtin.Type))
         {
             var identifiers = group.Select(gtin => gtin.Digits);
 
@@ -215,12 +215,12 @@ public partial class AmazonManager
     /// <summary>
     /// The property path taken when an attribute reference names no property.
     /// </summary>
-    protected const string EmptyReference = "value";
+    protected const string DefaultProperty = "value";
 
     /// <summary>
     /// Splits an attribute reference into a pair of the prefix and the property name.
     /// </summary>
-    public static (string prefixTypeId, string property) ParseAmazonAttribute(string attribute)
+    public static (string group, string property) ParseAmazonAttribute(string attribute)
     {
         var normalized = Regex.Replace(attribute ?? string.Empty, @"\s+", string.Empty).Trim().ToLowerInvariant();
 
@@ -230,15 +230,15 @@ public partial class AmazonManager
         var separatorIndex = normalized.IndexOf('.');
         return separatorIndex >= 0
             ? (normalized[..separatorIndex], normalized[(separatorIndex + 1)..])
-            : (normalized, EmptyReference);
+            : (normalized, DefaultProperty);
     }
 
     /// <summary>
-    /// Parses match attribute rules into ordered Amazon identifier type, attribute reference pairs.
+    /// Parses match attribute rules into ordered pairs of an Amazon attribute and a specification attribute.
     /// </summary>
-    public static IList<(string amazonIdentifierTypeId, string attribute)> ParseAsinMatchAttributes(string text)
+    public static IList<(string amazonAttribute, string specificationAttribute)> ParseAsinMatchAttributes(string text)
     {
-        var pairs = new List<(string amazonIdentifierTypeId, string attribute)>();
+        var pairs = new List<(string amazonAttribute, string specificationAttribute)>();
 
         foreach (var line in (text ?? string.Empty)
                      .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
@@ -266,24 +266,24 @@ public partial class AmazonManager
             if (splitIndex <= 0)
                 continue;
 
-            var first = line[..splitIndex].Trim();
+            var amazonAttribute = line[..splitIndex].Trim();
             var (prefix, property) = ParseAmazonAttribute(line[(splitIndex + 1)..]);
 
-            if (string.IsNullOrEmpty(first) || string.IsNullOrEmpty(prefix))
+            if (string.IsNullOrEmpty(amazonAttribute) || string.IsNullOrEmpty(prefix))
                 continue;
 
-            pairs.Add((first, property == EmptyReference ? prefix : $"{prefix}.{property}"));
+            pairs.Add((amazonAttribute, property == DefaultProperty ? prefix : $"{prefix}.{property}"));
         }
 
         return pairs;
     }
 
     /// <summary>
-    /// Normalizes user-provided ASIN matching rules to the canonical CSV export format.
+    /// Normalizes user-provided ASIN matching rules to one "name = attribute" rule a line.
     /// </summary>
     public static string NormalizeAsinMatchAttributes(string text) =>
         string.Join(Environment.NewLine,
-            ParseAsinMatchAttributes(text).Select(pair => $"{pair.amazonIdentifierTypeId} = {pair.attribute}"));
+            ParseAsinMatchAttributes(text).Select(pair => $"{pair.amazonAttribute} = {pair.specificationAttribute}"));
 
     /// <summary>
     /// Compares two values, using a numeric comparison when both are numbers.

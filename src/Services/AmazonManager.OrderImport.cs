@@ -271,7 +271,7 @@ public partial class AmazonManager
             .Where(property => property.Name is not ("locale" or "measures" or "CATEGORIES"))
             .Select(property => property.Value is JValue
                 ? $"{property.Name}: {GetTokenString(property.Value)}"
-                : $"{property.Name}: {property.Value.ToString(Newtonsoft.Json.Formatting.None)}")
+                : $"{property.Name}: {property.Value.ToString(Formatting.None)}")
             .ToList();
 
         return string.Join("; ", properties);
@@ -281,8 +281,8 @@ public partial class AmazonManager
     public static string FormatPreviewValue(JToken values)
     {
         if (values is not JArray entries)
-            return values?.ToString(Newtonsoft.Json.Formatting.None);
+            return values?.ToString(Formatting.None);
 
-        return string.Join(Environment.NewLine, entries.Select(entry => entry is JObject line ? FormatPreviewEntry(line) : entry.ToString(Newtonsoft.Json.Formatting.None)));
+        return string.Join(Environment.NewLine, entries.Select(entry => entry is JObject line ? FormatPreviewEntry(line) : entry.ToString(Formatting.None)));
     }
 }

@@ -56,9 +56,9 @@ public partial class AmazonManager
 
         foreach (var accountGroup in await GroupByAccountAsync(remove))
         {
-            var account = accountGroup.Item1;
+            var account = accountGroup.Account;
 
-            foreach (var listing in accountGroup.Item2.OrderBy(listing => listing.IsParent))
+            foreach (var listing in accountGroup.Listings.OrderBy(listing => listing.IsParent))
             {
                 result.Processed++;
 
@@ -251,7 +251,7 @@ public partial class AmazonManager
         {
             if (!await IsAmazonCustomerAsync(customer))
             {
-                throw new NopException($"Amazon order skipped - customer email address '{email}' already exists on customer id {customer.Id} which is not" + $" a {AmazonDefaults.MarketplaceName} purchaser");
+                throw new NopException($"Amazon order skipped - customer email address '{email}' already exists on customer id {customer.Id} which is not a {AmazonDefaults.MarketplaceName} purchaser");
             }
 
             if (customer.Deleted)
@@ -306,7 +306,7 @@ public partial class AmazonManager
         await _customerService.InsertCustomerPasswordAsync(customerPassword);
 
         var registeredRole = await _customerService.GetCustomerRoleBySystemNameAsync(NopCustomerDefaults.RegisteredRoleName)
-            ?? throw new NopException($"'Registered' customer role could not be loaded");
+            ?? throw new NopException("'Registered' customer role could not be loaded");
         await _customerService.AddCustomerRoleMappingAsync(new CustomerCustomerRoleMapping
         {
             CustomerId = customer.Id,

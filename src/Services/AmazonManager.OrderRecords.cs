@@ -46,7 +46,7 @@ public partial class AmazonManager
     /// <summary>
     /// Gets the order item pages for an Amazon order, up to 20 pages.
     /// </summary>
-    protected virtual async Task<(IList<SpOrderItem> Items, AmazonResponse<GetOrderItemsResponse> Error)> GetAllOrderItemsAsync(AmazonAccount account, string amazonOrderId)
+    protected virtual async Task<(IList<SpOrderItem> Items, AmazonResponse<GetOrderItemsResponse> FailedResponse)> GetAllOrderItemsAsync(AmazonAccount account, string amazonOrderId)
     {
         var items = new List<SpOrderItem>();
         string nextToken = null;

@@ -150,7 +150,7 @@ public partial class AmazonManager
             }
             else if (!createsNewAsin && account.LinkByGtin && gtin.HasValue && string.IsNullOrEmpty(listing.DataHash))
             {
-                preview.Notes.Add($"Existing GTIN {gtin.Value.Item1} may link to an existing ASIN.");
+                preview.Notes.Add($"Existing GTIN {gtin.Value.Value} may link to an existing ASIN.");
             }
 
             if (!gtin.HasValue && !account.ListProductsWithoutGtin)

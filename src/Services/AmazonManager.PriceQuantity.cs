@@ -89,8 +89,7 @@ public partial class AmazonManager
             return result;
         }
 
-        var loadedListings = await _listingService.GetListingsByIdsAsync(listingIds);
-        var listings = loadedListings
+        var listings = (await _listingService.GetListingsByIdsAsync(listingIds))
             .Where(listing => !listing.IsParent && listing.Status is AmazonListingStatus.Submitted or AmazonListingStatus.Active or AmazonListingStatus.Inactive
                               || !listing.IsParent && !string.IsNullOrEmpty(listing.DataHash))
             .Take(AmazonDefaults.MaxRowsPerAdminRequest)
@@ -106,8 +105,8 @@ public partial class AmazonManager
         {
             foreach (var group in await GroupByAccountAsync(listings))
             {
-                var account = group.Item1;
-                var accountListings = group.Item2;
+                var account = group.Account;
+                var accountListings = group.Listings;
                 if (!account.UploadPrices && !account.UploadQuantities)
                 {
                     result.Errors.Add($"{account.Name}: UploadPrices and UploadQuantities are disabled.");
@@ -165,7 +164,7 @@ public partial class AmazonManager
     {
         var settings = await LoadSettingsAsync();
         record.TrackingAttempts++;
-        record.LastError = Nop.Core.CommonHelper.EnsureMaximumLength(error, 4000, string.Empty);
+        record.LastError = CommonHelper.EnsureMaximumLength(error, 4000, string.Empty);
         if (record.TrackingAttempts >= Math.Max(1, settings.MaxAttempts))
         {
             record.TrackingStatus = AmazonTrackingStatus.Abandoned;

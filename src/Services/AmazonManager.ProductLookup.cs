@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 {
     public partial class AmazonManager
     {
-        public async Task<(Product, ProductAttributeCombination)> FindProductForSpOrderItemAsync(
+        public async Task<(Product Product, ProductAttributeCombination Combination)> FindProductForSpOrderItemAsync(
             AmazonAccount account,
             SpOrderItem orderItem)
         {
@@ -46,14 +46,14 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 
             var listing = await _listingService.GetListingBySkuAsync(account.Id, sellerSku);
             var result = await TryResolveExistingProductForSpListingAsync(listing);
-            if (result.Item1 is not null)
+            if (result.Product is not null)
             {
                 return result;
             }
 
             listing = await _listingService.GetListingByAsinAsync(account.Id, asin);
             result = await TryResolveExistingProductForSpListingAsync(listing);
-            if (result.Item1 is not null)
+            if (result.Product is not null)
             {
                 return result;
             }
@@ -193,7 +193,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
         /// <summary>
         /// Gets the valid shop product (and combination) that a stored listing points at; (null, null) when there is none.
         /// </summary>
-        protected virtual async Task<(Product, ProductAttributeCombination)> TryResolveExistingProductForSpListingAsync(AmazonListing listing)
+        protected virtual async Task<(Product Product, ProductAttributeCombination Combination)> TryResolveExistingProductForSpListingAsync(AmazonListing listing)
         {
             if (listing is null || listing.IsParent)
                 return (null, null);

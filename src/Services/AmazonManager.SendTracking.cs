@@ -48,7 +48,7 @@ public partial class AmazonManager
 
                 try
                 {
-                    var (sentItemsCount, trackingError) = await SendOrderTrackingAsync(account, record);
+                    var (confirmedCount, trackingError) = await SendOrderTrackingAsync(account, record);
                     if (!string.IsNullOrEmpty(trackingError))
                     {
                         result.Failed++;
@@ -56,7 +56,7 @@ public partial class AmazonManager
                         continue;
                     }
 
-                    if (sentItemsCount > 0)
+                    if (confirmedCount > 0)
                         result.Succeeded++;
                     else
                         result.Skipped++;
@@ -119,6 +119,4 @@ public partial class AmazonManager
     }
 
     internal static string FormatRuleValues(IList<string> values) => values.Any() ? string.Join(", ", values) : "-";
-
-    private static decimal ConvertAmount(decimal amount, ref ExchangeInfo exchange) => Math.Round(amount / exchange.currencyRate, 4);
 }

@@ -163,7 +163,9 @@ public partial class AmazonManager
 
     #region Methods
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Queues the tracking of a shop shipment's order for sending to Amazon
+    /// </summary>
     public virtual async Task QueueShipmentAsync(Shipment shipment)
     {
         if (shipment?.ShippedDateUtc is null)
@@ -171,7 +173,7 @@ public partial class AmazonManager
 
         var record = await _amazonOrderService.GetByOrderIdAsync(shipment.OrderId);
         if (record is null
-            || record.TrackingStatus == default(AmazonTrackingStatus)
+            || record.TrackingStatus == AmazonTrackingStatus.NotApplicable
             || record.TrackingStatus == AmazonTrackingStatus.Sent)
             return;
 
@@ -185,7 +187,9 @@ public partial class AmazonManager
         await _amazonOrderService.UpdateAsync(record);
     }
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Sends the queued tracking numbers to Amazon for all active accounts or one account
+    /// </summary>
     public virtual async Task<AmazonRunResult> SendTrackingAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new AmazonRunResult();

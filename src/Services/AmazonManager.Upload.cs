@@ -74,7 +74,7 @@ public partial class AmazonManager
         string linkedAsin = null;
         string catalogProductType = null;
 
-        (string Value, string Type, string Notice)? gtin = listing.IsParent ? null : _listingBuilder.GetGtin(product, context.Combination);
+        (string Value, string Type, string ExemptionType)? gtin = listing.IsParent ? null : _listingBuilder.GetGtin(product, context.Combination);
 
         //ASIN specified manually
         var asinChoice = await GetAsinChoiceAsync(listing);
@@ -99,7 +99,7 @@ public partial class AmazonManager
 
                     if (catalogItems.TryGetValue(gtin.Value.Value, out var matches) && matches.Any())
                     {
-                        (var catalogItem, var skipReason) = await ChooseCatalogItemAsync(context, gtin.Value.Value, matches);
+                        var (catalogItem, skipReason) = await ChooseCatalogItemAsync(context, gtin.Value.Value, matches);
                         if (!string.IsNullOrEmpty(skipReason))
                         {
                             await SkipListingAsync(account, listing, skipReason);
@@ -158,7 +158,7 @@ public partial class AmazonManager
 
         var response = await _amazonHttpClient.PutListingsItemAsync(account, listing.Sku, listingData);
         //ACCEPTED status is expected, anything else is treated as a failure
-        if (!response.IsSuccess || !string.Equals(response.Data?.Status, "ACCEPTED", StringComparison.InvariantCultureIgnoreCase))
+        if (!response.IsSuccess || !string.Equals(response.Data?.Status, AmazonSubmissionStatus.Accepted, StringComparison.InvariantCultureIgnoreCase))
         {
             var errorMessage = !response.IsSuccess
                 ? response.Error

@@ -38,16 +38,15 @@ public partial class AmazonManager
             : new Dictionary<int, ProductAttributeCombination>();
 
         IDictionary<string, IList<CatalogItem>> catalogItems = new Dictionary<string, IList<CatalogItem>>();
-        IDictionary<string, string> skuByGtin = new Dictionary<string, string>();
+        IDictionary<string, string> searchErrors = new Dictionary<string, string>();
         if (account.LinkByGtin)
         {
             var gtins = listings.Select(listing =>
             {
-                GtinType? gtinType;
-                var gtin = _listingBuilder.GetEffectiveGtin(account, productById.GetValueOrDefault(listing.ProductId), combinationById.GetValueOrDefault(listing.CombinationId), out gtinType);
-                return gtin != null && gtinType != null ? ((string)gtin, gtinType.Value.ToIdentifierType()) : ((string, string)?)null;
-            }).Where(gtin => gtin != null).Select(gtin => (gtin!.Value.Item1, gtin!.Value.Item2)).ToList();
-            if (gtins.Any()) (catalogItems, skuByGtin) = await FindCatalogItemsByGtinAsync(account, gtins);
+                var gtin = _listingBuilder.GetEffectiveGtin(account, productById.GetValueOrDefault(listing.ProductId), combinationById.GetValueOrDefault(listing.CombinationId), out var gtinType);
+                return gtin != null && gtinType != null ? (gtin, gtinType.Value.ToIdentifierType()) : ((string, string)?)null;
+            }).Where(gtin => gtin != null).Select(gtin => gtin!.Value).ToList();
+            if (gtins.Any()) (catalogItems, searchErrors) = await FindCatalogItemsByGtinAsync(account, gtins);
         }
 
         foreach (var listing in listings.OrderByDescending(listing => listing.IsParent).ThenBy(listing => listing.Id))
@@ -65,7 +64,7 @@ public partial class AmazonManager
                     Product = productById.GetValueOrDefault(listing.ProductId),
                     Combination = combinationById.GetValueOrDefault(listing.CombinationId),
                     LanguageId = language?.Id ?? 0
-                }, force, catalogItems, skuByGtin);
+                }, force, catalogItems, searchErrors);
                 if (uploaded == true) result.Succeeded++;
                 else if (uploaded == false) result.Failed++;
                 else result.Skipped++;

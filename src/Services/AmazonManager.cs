@@ -82,7 +82,7 @@ public partial class AmazonManager
     /// available or an error occurs.</returns>
     public virtual async Task<(IList<ProductTypeInfo> productTypes, string error)> GetAllProductTypesAsync(AmazonAccount account)
     {
-        ArgumentNullException.ThrowIfNull(account, nameof(account));
+        ArgumentNullException.ThrowIfNull(account);
 
         if (!AmazonAccountService.HasCredentials(account))
             return (new List<ProductTypeInfo>(), "Amazon SP-API CLIENT_ID, CLIENT_SECRET, and Refresh Token are required.");
@@ -132,7 +132,7 @@ public partial class AmazonManager
         AmazonAccount account,
         string productType)
     {
-        ArgumentNullException.ThrowIfNull(account, nameof(account));
+        ArgumentNullException.ThrowIfNull(account);
 
         productType = productType?.Trim().ToUpperInvariant();
         if (string.IsNullOrEmpty(productType))

@@ -16,15 +16,15 @@ public static class AmazonErrorMessages
 /// </summary>
 public static class AmazonResources
 {
-    public const string LACMSG_AccountValidationRequired = "Select a marketplace and save the refresh token, Client ID and Client Secret first.";
-    public const string LACMSG_MarketplaceValidationFailurePrefix = "Amazon connection check failed: ";
-    public const string LACMSG_TextSeparator = ", ";
-    public const string LACMSG_MarketplaceParticipationErrorPrefix = "The seller does not participate in ";
-    public const string LACMSG_MarketplaceParticipationErrorMiddle = " (";
-    public const string LACMSG_MarketplaceParticipationErrorSuffix = "). Participating marketplaces: ";
-    public const string LACMSG_SuspendedListingsWarningPrefix = "The seller has suspended listings in ";
-    public const string LACMSG_SuspendedListingsWarningSuffix = ".";
-    public const string LACMSG_ProductTypesValidationWarning = " Product types could not be searched: ";
-    public const string LACMSG_ConnectedStorePrefix = "Connected to the store ";
-    public const string LACMSG_ConnectedStoreFrom = " on ";
+    public const string AccountValidationRequired = "Select a marketplace and save the refresh token, Client ID and Client Secret first.";
+    public const string ConnectionCheckFailedPrefix = "Amazon connection check failed: ";
+    public const string TextSeparator = ", ";
+    public const string MarketplaceParticipationErrorPrefix = "The seller does not participate in ";
+    public const string MarketplaceParticipationErrorMiddle = " (";
+    public const string MarketplaceParticipationErrorSuffix = "). Participating marketplaces: ";
+    public const string SuspendedListingsWarningPrefix = "The seller has suspended listings in ";
+    public const string SuspendedListingsWarningSuffix = ".";
+    public const string ProductTypeSearchWarning = " Product types could not be searched: ";
+    public const string ConnectedStorePrefix = "Connected to the store ";
+    public const string ConnectedStoreOn = " on ";
 }

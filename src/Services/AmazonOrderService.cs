@@ -53,7 +53,7 @@ public class AmazonOrderService
             .Where(id => !string.IsNullOrWhiteSpace(id))
             .Select(id => id.Trim())
             .Distinct()
-            .ToArray() ?? [];
+            .ToArray();
 
         foreach (var chunk in ids.Chunk(500))
         {
@@ -141,8 +141,8 @@ public class AmazonOrderService
         var query = _amazonOrderRepository.Table
             .Where(o => o.AccountId == accountId
                         && o.OrderId > 0
-                        && (o.TrackingStatusId == 10
-                            || (o.TrackingStatusId == 30
+                        && (o.TrackingStatusId == (int)AmazonTrackingStatus.Pending
+                            || (o.TrackingStatusId == (int)AmazonTrackingStatus.Failed
                                 && (o.NextTrackingAttemptOnUtc == null
                                     || o.NextTrackingAttemptOnUtc <= utcNow))));
 

@@ -102,8 +102,7 @@ public class AmazonResponse<TResult>
             content.AppendLine($"Error: {Error}");
         }
 
-        var details = content.ToString().TrimEnd();
-        return AmazonLogService.Truncate(details, AmazonDefaults.MaxLoggedBodyLength);
+        return AmazonLogService.Truncate(content.ToString().TrimEnd(), AmazonDefaults.MaxLoggedBodyLength);
     }
 
     private static string TryFormatBody(string text)

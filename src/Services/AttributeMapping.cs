@@ -1,6 +1,5 @@
 /*
- * Pairs a product type's attribute definitions with its saved attribute maps in one settable
- * container that has no logic of its own.
+ * Pairs a product type's attribute definitions with its saved attribute maps.
  */
 using System.Collections.Generic;
 using MelveVo.Plugin.Marketplace.Amazon.Api;
@@ -14,11 +13,11 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services;
 public class AttributeMapping
 {
     /// <summary>
-    /// Both properties have no initializer, so they stay null until a caller assigns them.
+    /// Gets or sets the product type attributes by name.
     /// </summary>
     public IDictionary<string, ProductTypeAttributeInfo> Attributes { get; set; }
     /// <summary>
-    /// Each tuple pairs one saved map with its own value translations, keyed by int.
+    /// Gets or sets the saved maps with their value maps (option id → Amazon value).
     /// </summary>
-    public IList<(AmazonAttributeMap amazonAttributeMap, IDictionary<int, string> attributeValueMaps)> Maps { get; set; }
+    public IList<(AmazonAttributeMap Map, IDictionary<int, string> Values)> Maps { get; set; }
 }

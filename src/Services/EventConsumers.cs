@@ -110,7 +110,7 @@ public class EventConsumers :
         try
         {
             var amazonOrder = await _amazonOrderService.GetByOrderIdAsync(order.Id);
-            if (amazonOrder == null || string.Equals(amazonOrder.AmazonStatus, "Canceled", StringComparison.InvariantCultureIgnoreCase))
+            if (amazonOrder == null || string.Equals(amazonOrder.AmazonStatus, AmazonDefaults.OrderStatusCanceled, StringComparison.InvariantCultureIgnoreCase))
                 return;
 
             amazonOrder.TrackingStatus = AmazonTrackingStatus.NotRequired;

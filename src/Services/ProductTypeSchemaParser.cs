@@ -8,15 +8,15 @@ using Newtonsoft.Json.Linq;
 namespace MelveVo.Plugin.Marketplace.Amazon.Services;
 
 /// <summary>
-/// Amazon Product Type Definitions API–emmel dolgozó segéd-metódusok.
-/// Statikus osztály: bármely `AmazonHttpClient` példány példányosítása nélkül megoldható.
+/// Helper methods for working with the Amazon Product Type Definitions API.
+/// Static class: usable without instantiating any `AmazonHttpClient`.
 /// </summary>
 public static class ProductTypeSchemaParser
 {
     #region Static Fields
 
-    private static readonly string[] HashtableSkippedProperties = ["language_tag", "marketplace_id"];
-    private static readonly string[] HashtableGroupPriority = ["recommended", "required", "optional", "hadmin"];
+    private static readonly string[] SkippedItemProperties = [AmazonDefaults.LanguageTagProperty, AmazonDefaults.MarketplaceIdKey];
+    private static readonly string[] MeasurePartPriority = ["recommended", "required", "optional", "hadmin"];
 
     #endregion
 
@@ -36,7 +36,7 @@ public static class ProductTypeSchemaParser
             if (!reference.StartsWith("#/", StringComparison.Ordinal))
                 break;
 
-            // Több path-szegmensre bontás (#/$defs/productDetails/properties/items)
+            // Split into path segments (#/$defs/productDetails/properties/items)
             var segments = reference[2..].Split('/');
             JToken? resolved = root;
             foreach (var segment in segments)
@@ -51,7 +51,7 @@ public static class ProductTypeSchemaParser
         return node;
     }
 
-    /// <summary>Az `anyOf`/`oneOf` ágakból flatteneli a kompozit sémákat.</summary>
+    /// <summary>Flattens composite schemas from the `anyOf`/`oneOf` branches.</summary>
     private static IList<JObject> ComposeSchemas(JToken node, JObject root)
     {
         var resolved = ResolveReference(node, root);
@@ -84,8 +84,8 @@ public static class ProductTypeSchemaParser
             return "number";
         if (types.Contains("boolean") || !types.Any())
             return "boolean";
-        if (types.Contains("integer"))
-            return "integer";
+        if (types.Contains(ProductTypeAttributeInfo.TypeInteger))
+            return ProductTypeAttributeInfo.TypeInteger;
         return types.Contains("string") ? "string" : "boolean";
     }
 
@@ -98,7 +98,7 @@ public static class ProductTypeSchemaParser
         {
             if (schema["enum"] is not JArray enumValues)
             {
-                // Nincs enum → az attribútum szabad szöveget (vagy más típust) fogad be.
+                // No enum → the attribute accepts free text (or another type).
                 hasOther = true;
                 continue;
             }
@@ -132,7 +132,7 @@ public static class ProductTypeSchemaParser
             null => null,
             { Type: JTokenType.Null } => null,
             JValue { Type: JTokenType.String } value => value.Value<string>(),
-            { Type: JTokenType.Boolean } => token.Value<bool>() ? "true" : "false",
+            { Type: JTokenType.Boolean } => token.Value<bool>() ? AmazonDefaults.Booleans.True : AmazonDefaults.Booleans.False,
             JValue { Type: JTokenType.Integer or JTokenType.Float } value => Convert.ToString(value.Value, System.Globalization.CultureInfo.InvariantCulture),
             _ => token.ToString()
         };
@@ -144,7 +144,7 @@ public static class ProductTypeSchemaParser
         {
             var value = schema[property];
             if (value?.Type == JTokenType.Integer)
-                return Math.Max(0, value.Value<int>()!);
+                return Math.Max(0, value.Value<int>());
         }
 
         return 0;
@@ -176,7 +176,7 @@ public static class ProductTypeSchemaParser
     #endregion
     #region Attribute analysis
 
-    /// <summary>Szabad értékű tulajdonság feloldása: típus, értékkészlet és `other`-támogatás.</summary>
+    /// <summary>Resolves a free-value property: value type, allowed values and `other` support.</summary>
     private static void ApplyFreeformAttribute(ProductTypeAttributeInfo info, JToken? propertyNode, JObject root)
     {
         var schemas = ComposeSchemas(propertyNode!, root);
@@ -196,16 +196,16 @@ public static class ProductTypeSchemaParser
         }
     }
 
-    /// <summary>Egységes (mértékegységes) attribútum feloldása: numerikus érték + mértékegység.</summary>
+    /// <summary>Resolves a measure attribute (one with a unit): numeric value + unit of measure.</summary>
     private static void ApplyMeasureAttribute(
         ProductTypeAttributeInfo info,
         JObject items,
         JObject itemProperties,
         JObject root)
     {
-        info.HasLanguageTag = itemProperties["language_tag"] is not null;
-        info.HasMarketplaceId = itemProperties["marketplace_id"] is not null;
-        info.HasCurrency = itemProperties["currency"] is not null;
+        info.HasLanguageTag = itemProperties[AmazonDefaults.LanguageTagProperty] is not null;
+        info.HasMarketplaceId = itemProperties[AmazonDefaults.MarketplaceIdKey] is not null;
+        info.HasCurrency = itemProperties[AmazonDefaults.CurrencyProperty] is not null;
 
         var requiredNames = (items["required"] as JArray ?? [])
             .Select(token => token?.ToString())
@@ -215,19 +215,19 @@ public static class ProductTypeSchemaParser
         bool NameIsRequired(string name) =>
             requiredNames.Contains(name, StringComparer.InvariantCultureIgnoreCase);
 
-        var skippedNames = new HashSet<string>(HashtableSkippedProperties, StringComparer.InvariantCultureIgnoreCase);
+        var skippedNames = new HashSet<string>(SkippedItemProperties, StringComparer.InvariantCultureIgnoreCase);
         if (info.HasCurrency)
-            skippedNames.Add("currency");
+            skippedNames.Add(AmazonDefaults.CurrencyProperty);
 
-        var hasValue = itemProperties["value"] is not null;
+        var hasValue = itemProperties[AmazonDefaults.ValueProperty] is not null;
         var hasValueWithTax = itemProperties["value_with_tax"] is not null;
 
         if (hasValue && hasValueWithTax)
-            info.ValuePart = (NameIsRequired("value") && !NameIsRequired("value_with_tax")) ? "value" :
-                (NameIsRequired("value_with_tax") && !NameIsRequired("value")) ? "value_with_tax" :
-                info.HasCurrency ? "value_with_tax" : "value";
+            info.ValuePart = (NameIsRequired(AmazonDefaults.ValueProperty) && !NameIsRequired("value_with_tax")) ? AmazonDefaults.ValueProperty :
+                (NameIsRequired("value_with_tax") && !NameIsRequired(AmazonDefaults.ValueProperty)) ? "value_with_tax" :
+                info.HasCurrency ? "value_with_tax" : AmazonDefaults.ValueProperty;
         else if (hasValue)
-            info.ValuePart = "value";
+            info.ValuePart = AmazonDefaults.ValueProperty;
         else if (hasValueWithTax)
             info.ValuePart = "value_with_tax";
 
@@ -245,10 +245,10 @@ public static class ProductTypeSchemaParser
                 continue;
 
             var propertyProperties = ResolveReference(propertySchema["properties"]!, root) as JObject;
-            if (propertyProperties?["value"] is null)
+            if (propertyProperties?[AmazonDefaults.ValueProperty] is null)
                 continue;
 
-            if (propertyProperties["unit"] is not null)
+            if (propertyProperties[AmazonDefaults.UnitProperty] is not null)
                 measureCandidates.Add((property.Name, propertyProperties));
             else
                 unitCandidates.Add((property.Name, propertyProperties));
@@ -259,13 +259,13 @@ public static class ProductTypeSchemaParser
             skippedNames.Add(info.ValuePart);
             ApplyFreeformAttribute(info, itemProperties[info.ValuePart], root);
 
-            if (itemProperties["unit"] is not null)
+            if (itemProperties[AmazonDefaults.UnitProperty] is not null)
             {
                 info.HasUnit = true;
                 info.Units = ExtractValues(
-                    ComposeSchemas(itemProperties["unit"]!, root),
+                    ComposeSchemas(itemProperties[AmazonDefaults.UnitProperty]!, root),
                     out var _);
-                skippedNames.Add("unit");
+                skippedNames.Add(AmazonDefaults.UnitProperty);
             }
             else
             {
@@ -277,9 +277,9 @@ public static class ProductTypeSchemaParser
                 {
                     info.HasUnit = true;
                     info.UnitPart = chosenUnit.Name;
-                    info.UnitHasLanguageTag = chosenUnit.Properties["language_tag"] is not null;
+                    info.UnitHasLanguageTag = chosenUnit.Properties[AmazonDefaults.LanguageTagProperty] is not null;
                     info.Units = ExtractValues(
-                        ComposeSchemas(chosenUnit.Properties["value"]!, root),
+                        ComposeSchemas(chosenUnit.Properties[AmazonDefaults.ValueProperty]!, root),
                         out var _);
 
                     skippedNames.Add(chosenUnit.Name);
@@ -298,8 +298,8 @@ public static class ProductTypeSchemaParser
                 .Select((item, index) => (item, index))
                 .OrderBy(pair =>
                 {
-                    var priority = Array.IndexOf(HashtableGroupPriority, pair.item.Name.ToLowerInvariant());
-                    return priority >= 0 ? priority : HashtableGroupPriority.Length + pair.index;
+                    var priority = Array.IndexOf(MeasurePartPriority, pair.item.Name.ToLowerInvariant());
+                    return priority >= 0 ? priority : MeasurePartPriority.Length + pair.index;
                 })
                 .Select(pair => pair.item)
                 .ToList();
@@ -308,19 +308,18 @@ public static class ProductTypeSchemaParser
                 .Select(item => item.Name)
                 .ToList();
 
-            ApplyFreeformAttribute(info, measureParts[0].Properties["value"], root);
+            ApplyFreeformAttribute(info, measureParts[0].Properties[AmazonDefaults.ValueProperty], root);
             info.AllowedValues = new ();
             info.AllowsOtherValues = false;
 
             info.HasUnit = true;
             info.Units = ExtractValues(
-                ComposeSchemas(measureParts[0].Properties["unit"]!, root),
+                ComposeSchemas(measureParts[0].Properties[AmazonDefaults.UnitProperty]!, root),
                 out var _);
 
             foreach (var item in measureParts)
             {
-                var propertyName = item.Name;
-                skippedNames.Add(propertyName);
+                skippedNames.Add(item.Name);
             }
         }
 
@@ -330,10 +329,10 @@ public static class ProductTypeSchemaParser
 
     #endregion
 
-    #region Format Methods
+    #region Parsing
 
     /// <summary>
-    /// Az elemző belépési pontja; itt valósul meg az attribútumok értelmezése.
+    /// Entry point of the parser; this is where the attributes are interpreted.
     /// </summary>
     public static List<ProductTypeAttributeInfo> Parse(string json)
     {
