@@ -51,45 +51,45 @@ public class AmazonOrderPanelViewComponent : NopViewComponent
         if (!await _permissionService.AuthorizeAsync(AmazonPermissionProvider.ReadOrders))
             return Content(string.Empty);
 
-        var order = await _amazonOrderService.GetByOrderIdAsync(orderModel.Id);
-        if (order is null)
+        var amazonOrder = await _amazonOrderService.GetByOrderIdAsync(orderModel.Id);
+        if (amazonOrder is null)
             return Content(string.Empty);
 
-        var account = await _accountService.GetAccountByIdAsync(order.AccountId);
+        var account = await _accountService.GetAccountByIdAsync(amazonOrder.AccountId);
         var marketplace = AmazonAccountService.GetMarketplace(account);
-        var items = await _amazonOrderService.GetItemsAsync(order.Id);
+        var items = await _amazonOrderService.GetItemsAsync(amazonOrder.Id);
 
         var model = new OrderPanelModel
             {
-                Id = order.Id,
-                OrderId = order.OrderId,
+                Id = amazonOrder.Id,
+                OrderId = amazonOrder.OrderId,
                 AccountName = account?.Name,
                 MarketplaceName = marketplace?.DisplayName,
-                AmazonOrderId = order.AmazonOrderId,
-                SellerCentralUrl = marketplace?.GetSellerCentralOrderUrl(order.AmazonOrderId),
-                AmazonStatus = order.AmazonStatus,
-                FulfillmentChannel = order.FulfillmentChannel,
-                ImportStatusId = order.ImportStatusId,
-                ImportStatus = await _localizationService.GetLocalizedEnumAsync(order.ImportStatus),
-                TrackingStatusId = order.TrackingStatusId,
-                TrackingStatus = await _localizationService.GetLocalizedEnumAsync(order.TrackingStatus),
-                NextTrackingAttemptOn = order.NextTrackingAttemptOnUtc is { } next
-                    && order.TrackingStatus == Domain.AmazonTrackingStatus.Failed
+                AmazonOrderId = amazonOrder.AmazonOrderId,
+                SellerCentralUrl = marketplace?.GetSellerCentralOrderUrl(amazonOrder.AmazonOrderId),
+                AmazonStatus = amazonOrder.AmazonStatus,
+                FulfillmentChannel = amazonOrder.FulfillmentChannel,
+                ImportStatusId = amazonOrder.ImportStatusId,
+                ImportStatus = await _localizationService.GetLocalizedEnumAsync(amazonOrder.ImportStatus),
+                TrackingStatusId = amazonOrder.TrackingStatusId,
+                TrackingStatus = await _localizationService.GetLocalizedEnumAsync(amazonOrder.TrackingStatus),
+                NextTrackingAttemptOn = amazonOrder.NextTrackingAttemptOnUtc is { } next
+                    && amazonOrder.TrackingStatus == Domain.AmazonTrackingStatus.Failed
                     ? await _dateTimeHelper.ConvertToUserTimeAsync(next, DateTimeKind.Utc)
                     : null,
-                LastError = order.LastError,
-                PurchaseDate = order.PurchaseDateUtc is { } purchase
+                LastError = amazonOrder.LastError,
+                PurchaseDate = amazonOrder.PurchaseDateUtc is { } purchase
                     ? await _dateTimeHelper.ConvertToUserTimeAsync(purchase, DateTimeKind.Utc)
                     : null,
-                PiiDeletedOn = order.PiiDeletedOnUtc is { } deleted
+                PiiDeletedOn = amazonOrder.PiiDeletedOnUtc is { } deleted
                     ? await _dateTimeHelper.ConvertToUserTimeAsync(deleted, DateTimeKind.Utc)
                     : null,
                 Items = string.Join(" | ", items.Select(item =>
                     $"{item.SellerSku} x{item.QuantityShipped}/{item.QuantityOrdered}")),
                 CanSendTracking = account?.UploadTracking == true
-                    && order.TrackingStatus != Domain.AmazonTrackingStatus.NotApplicable
+                    && amazonOrder.TrackingStatus != Domain.AmazonTrackingStatus.NotApplicable
                     && await _permissionService.AuthorizeAsync(AmazonPermissionProvider.ModifyOrders),
-                LogCount = await _logService.CountByOrderAsync(order.OrderId)
+                LogCount = await _logService.CountByOrderAsync(amazonOrder.OrderId)
             };
 
         ViewBag.HideOrderBlock =

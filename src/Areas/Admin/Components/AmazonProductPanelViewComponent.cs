@@ -66,7 +66,7 @@ public class AmazonProductPanelViewComponent : NopViewComponent
 
     public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
     {
-        if (!(widgetZone.Equals(AdminWidgetZones.ProductDetailsBlock) && additionalData is Nop.Web.Areas.Admin.Models.Catalog.ProductModel productModel && productModel.Id != 0) || !await _permissionService.AuthorizeAsync(AmazonDefaults.ManageProductPanelPermissionRecord))
+        if (!widgetZone.Equals(AdminWidgetZones.ProductDetailsBlock) || additionalData is not Nop.Web.Areas.Admin.Models.Catalog.ProductModel productModel || productModel.Id == 0 || !await _permissionService.AuthorizeAsync(AmazonDefaults.ManageProductPanelPermissionRecord))
             return Content(string.Empty);
 
         var product = await _productService.GetProductByIdAsync(productModel.Id);

@@ -278,10 +278,10 @@ public class AmazonAccountController : BaseAdminController
 
             //listing counts by status
             var listingCounts = new List<string>();
-            foreach (var (_, listingStatus, listedCount) in counts.Where(item => item.Item1 == account.Id).OrderBy(item => item.Item2))
+            foreach (var (_, listingStatus, count) in counts.Where(item => item.AccountId == account.Id).OrderBy(item => item.Status))
             {
                 var status = await _localizationService.GetLocalizedEnumAsync(listingStatus);
-                listingCounts.Add(string.Format("{0}: {1}", status, listedCount));
+                listingCounts.Add($"{status}: {count}");
             }
 
             return new AccountModel

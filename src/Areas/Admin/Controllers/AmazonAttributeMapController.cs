@@ -16,6 +16,7 @@ using Nop.Core.Domain.Catalog;
 using Nop.Services.Catalog;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
+using Nop.Services.Security;
 using Nop.Web.Framework.Mvc.Filters;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Controllers;
@@ -112,7 +113,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     protected static string NormalizeProductType(string productType)
     {
         productType = productType?.Trim().ToUpperInvariant();
-        return string.IsNullOrEmpty(productType) || !Regex.IsMatch(productType, @"^[A-Z0-9_]+$") ? null : productType;
+        return string.IsNullOrEmpty(productType) || !Regex.IsMatch(productType, AmazonDefaults.ProductTypeRegexPattern) ? null : productType;
     }
 
     /// <summary>
@@ -141,16 +142,16 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
                 names[productType] = displayName;
         }
 
-        foreach (var (first, second) in await _attributeMapService.GetLoadedProductTypesAsync(account.Id))
-            Add(first, second);
+        foreach (var (productType, displayName) in await _attributeMapService.GetLoadedProductTypesAsync(account.Id))
+            Add(productType, displayName);
 
         foreach (var productType in await _attributeMapService.GetMappedProductTypesAsync(account.Id))
             Add(productType);
 
         Add(account.DefaultProductType);
 
-        foreach (var featuredProduct in (await _listingService.GetCategoryMapsAsync(account.Id)).Values)
-            Add(featuredProduct.ProductType);
+        foreach (var categoryMap in (await _listingService.GetCategoryMapsAsync(account.Id)).Values)
+            Add(categoryMap.ProductType);
 
         foreach (var productType in await _listingService.GetOverrideProductTypesAsync(account.Id))
             Add(productType);
@@ -212,13 +213,13 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
         model.WeightUnit = string.Format(await GetTextAsync("Unit"), storeWeightUnit);
         var savedMaps = await _attributeMapService.GetAttributeMapsAsync(account.Id, model.ProductType);
         var maps = savedMaps
-            .GroupBy(item => item.Item1.AmazonAttribute, StringComparer.InvariantCultureIgnoreCase)
+            .GroupBy(item => item.Map.AmazonAttribute, StringComparer.InvariantCultureIgnoreCase)
             .ToDictionary(group => group.Key, group => group.First(), StringComparer.InvariantCultureIgnoreCase);
         var attributes = _attributeMapService.GetAttributes(productType);
 
         foreach (var attribute in attributes)
         {
-            var stale = attribute.IsSupported && attribute.IsFilledByPlugin && AmazonDefaults.IsOverridable(attribute.Name);
+            var overridable = attribute.IsSupported && attribute.IsFilledByPlugin && AmazonDefaults.IsOverridable(attribute.Name);
             var row = new AttributeMapRowModel
             {
                 Name = attribute.Name,
@@ -230,8 +231,8 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
                 ValueType = attribute.ValueType,
                 Supported = attribute.IsSupported,
                 Filled = attribute.IsFilledByPlugin,
-                Overridable = stale,
-                PluginSource = stale ? await GetTextAsync("PluginFilled." + GetResourceName(attribute.Name)) : null,
+                Overridable = overridable,
+                PluginSource = overridable ? await GetTextAsync("PluginFilled." + GetResourceName(attribute.Name)) : null,
                 MeasureParts = attribute.MeasureParts?.ToList() ?? new List<string>(),
                 HasCurrency = attribute.HasCurrency,
                 UnitObject = attribute.HasUnitObject,
@@ -245,14 +246,14 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
             foreach (var field in AmazonListingBuilder.GetProductFields(attribute))
                 row.ProductFields.Add(new AttributeMapValueModel(GetProductFieldSource(field), await GetTextAsync("Field." + field)));
 
-            if (attribute.IsSupported && (!attribute.IsFilledByPlugin || stale) && maps.TryGetValue(attribute.Name, out var savedMap))
+            if (attribute.IsSupported && (!attribute.IsFilledByPlugin || overridable) && maps.TryGetValue(attribute.Name, out var savedMap))
             {
-                var map = savedMap.Item1;
+                var map = savedMap.Map;
                 row.Source = map.ProductField != AmazonProductField.None ? GetProductFieldSource(map.ProductField) :
                     map.SpecificationAttributeId > 0 ? map.SpecificationAttributeId.ToString() : FixedSourceValue;
                 row.FixedValue = map.FixedValue;
                 row.Unit = map.Unit;
-                row.Values = savedMap.Item2;
+                row.Values = savedMap.Values;
 
                 if (map.SpecificationAttributeId > 0 && attribute.AllowedValues.Any())
                 {
@@ -275,7 +276,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// <param name="accountId">Account identifier</param>
     /// <param name="productType">Product Type name</param>
     /// <param name="sku">SKU for the listing preview</param>
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> List(int accountId = 0, string productType = null, string sku = null)
     {
         var model = new AttributeMapPageModel { PreviewSku = sku?.Trim() };
@@ -300,7 +301,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// </summary>
     /// <param name="accountId">Account identifier</param>
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> ProductTypes(int accountId)
     {
         var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -328,7 +329,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// <param name="accountId">Account identifier</param>
     /// <param name="productType">Product Type name</param>
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Reload(int accountId, string productType)
     {
         var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -348,7 +349,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// </summary>
     /// <param name="specificationAttributeId">Specification attribute identifier</param>
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Options(int specificationAttributeId)
     {
         var options = await _specificationAttributeService.GetSpecificationAttributeOptionsBySpecificationAttributeAsync(specificationAttributeId);
@@ -367,7 +368,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// <param name="productType">Product Type name</param>
     /// <param name="mapsJson">Serialized mapping rows</param>
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Save(int accountId, string productType, string mapsJson)
     {
         var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -499,7 +500,7 @@ public class AmazonAttributeMapController : Nop.Web.Areas.Admin.Controllers.Base
     /// <param name="productType">Product Type name</param>
     /// <param name="sku">SKU for the preview</param>
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Preview(int accountId, string productType, string sku, bool validate = false)
     {
         var model = new AttributeMapPreviewModel();

@@ -61,7 +61,7 @@ public class AmazonCategoryMapController : BaseAdminController
         var rows = new List<CategoryMapModel>();
         foreach (var category in categories)
         {
-            var map = maps.TryGetValue(category.Id, out var mappedProduct) ? mappedProduct : null;
+            var map = maps.TryGetValue(category.Id, out var categoryMap) ? categoryMap : null;
             if (searchModel.MappedOnly && map == null)
                 continue;
 
@@ -98,7 +98,7 @@ public class AmazonCategoryMapController : BaseAdminController
             var message = await _localizationService.GetResourceAsync("FNS.Amazon.Catalog.MappingSaveFailed");
             return Json(new { success = false, message });
         }
-        if (!string.IsNullOrWhiteSpace(productType) && !Regex.IsMatch(productType.Trim(), "^[A-Z0-9_]+$"))
+        if (!string.IsNullOrWhiteSpace(productType) && !Regex.IsMatch(productType.Trim(), AmazonDefaults.ProductTypeRegexPattern))
         {
             var message = await _localizationService.GetResourceAsync("FNS.Amazon.Catalog.ProductTypeFormatInvalid");
             return Json(new { success = false, message });

@@ -63,8 +63,8 @@ public class AmazonListingController : BaseAdminController
 
         return Json(new
         {
-            success = success,
-            message = message
+            success,
+            message
         });
     }
 
@@ -75,7 +75,7 @@ public class AmazonListingController : BaseAdminController
         return Json(new
         {
             success = false,
-            message = message
+            message
         });
     }
 
@@ -289,7 +289,7 @@ public class AmazonListingController : BaseAdminController
         return Json(new
         {
             success = queued > 0,
-            message = message
+            message
         });
     }
 
@@ -368,7 +368,7 @@ public class AmazonListingController : BaseAdminController
         return Json(new
         {
             success = true,
-            message = message
+            message
         });
     }
 
@@ -408,7 +408,7 @@ public class AmazonListingController : BaseAdminController
         return Json(new
         {
             success = true,
-            message = message
+            message
         });
     }
 

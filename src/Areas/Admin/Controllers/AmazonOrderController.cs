@@ -51,7 +51,7 @@ public class AmazonOrderController : Nop.Web.Areas.Admin.Controllers.BaseAdminCo
     [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public virtual async Task<IActionResult> List()
     {
-        var allText = await _localizationService.GetResourceAsync("MelveVo.Plugin.Marketplace.Amazon.Common.All");
+        var allText = await _localizationService.GetResourceAsync(AmazonDefaults.ResourceStrings.All);
 
         var model = new AmazonOrderSearchModel();
         model.SetGridPageSize();

@@ -1,11 +1,3 @@
-/*
- * Holds the settings and option lists that an admin form shows and posts back for one marketplace
- * seller account, grouped into store, credentials, listing, price and quantity, orders, tracking
- * and read-only details. Each numeric or string setting that has a fixed set of choices is paired
- * with a list of select items that the view can offer. The constructor gives every list an empty
- * instance before anything fills it. Since this is a record, value equality compares the lists by
- * reference, so two models with equal list contents still differ if their list instances differ.
- */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -23,11 +15,6 @@ public record AccountModel : BaseNopEntityModel
 {
     #region Ctor
 
-    /// <summary>
-    /// Starts all six option lists as empty lists, so a view that loops over one sees no entries
-    /// rather than a null reference. The setters stay public, so a caller may replace a list, and a
-    /// replacement list can be null.
-    /// </summary>
     public AccountModel()
     {
         AvailableStores = new List<SelectListItem>();
@@ -50,9 +37,6 @@ public record AccountModel : BaseNopEntityModel
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.StoreId")]
     public int StoreId { get; set; }
-    /// <summary>
-    /// Options for StoreId; the chosen item's value must parse as an int to bind.
-    /// </summary>
     public IList<SelectListItem> AvailableStores { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.DisplayOrder")]
@@ -61,9 +45,6 @@ public record AccountModel : BaseNopEntityModel
     // Credentials
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.MarketplaceId")]
     public string MarketplaceId { get; set; }
-    /// <summary>
-    /// Options for MarketplaceId, which is a string, so the chosen value is bound as posted.
-    /// </summary>
     public IList<SelectListItem> AvailableMarketplaces { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.SellerId")]
@@ -72,28 +53,21 @@ public record AccountModel : BaseNopEntityModel
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ClientId")]
     public string ClientId { get; set; }
 
-    /// <summary>
-    /// DataType.Password makes the editor render a masked input. NoTrim stops the binder from
-    /// trimming leading or trailing whitespace, so the secret is kept exactly as typed.
-    /// </summary>
+    /// <summary>Client secret of the Selling Partner API application.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ClientSecret")]
     [DataType(DataType.Password)]
     [NoTrim]
     public string ClientSecret { get; set; }
 
-    /// <summary>
-    /// Masked and untrimmed for the same reasons as ClientSecret.
-    /// </summary>
+    /// <summary>Refresh token that authorizes access to the seller account.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.RefreshToken")]
     [DataType(DataType.Password)]
     [NoTrim]
     public string RefreshToken { get; set; }
 
-    /// <summary>
-    /// Plain flags beside the two secrets. Nothing in this model sets them from the secret strings
-    /// or keeps them in step with those strings.
-    /// </summary>
+    /// <summary>Whether a client secret is already saved for the account.</summary>
     public bool HasClientSecret { get; set; }
+    /// <summary>Whether a refresh token is already saved for the account.</summary>
     public bool HasRefreshToken { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.UseSandbox")]
@@ -102,16 +76,10 @@ public record AccountModel : BaseNopEntityModel
     // Listing settings
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ListingMode")]
     public int ListingModeId { get; set; }
-    /// <summary>
-    /// Options for ListingModeId; item values must be integers for the selection to bind.
-    /// </summary>
     public IList<SelectListItem> AvailableListingModes { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ProductKey")]
     public int ProductKeyId { get; set; }
-    /// <summary>
-    /// Options for ProductKeyId, with the same integer rule.
-    /// </summary>
     public IList<SelectListItem> AvailableProductKeys { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.SkuPrefix")]
@@ -125,9 +93,6 @@ public record AccountModel : BaseNopEntityModel
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ConditionType")]
     public string ConditionType { get; set; }
-    /// <summary>
-    /// ConditionType is a string, so the selected option's value is stored unchanged.
-    /// </summary>
     public IList<SelectListItem> AvailableConditionTypes { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.IncludeImages")]
@@ -152,19 +117,14 @@ public record AccountModel : BaseNopEntityModel
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.UploadPrices")]
     public bool UploadPrices { get; set; }
 
-    /// <summary>
-    /// The model sets no range here, so any decimal binds, including zero or a negative value.
-    /// </summary>
+    /// <summary>Percentage added to the store price for Amazon.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.PriceMarkupPercent")]
     public decimal PriceMarkupPercent { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.UploadQuantities")]
     public bool UploadQuantities { get; set; }
 
-    /// <summary>
-    /// The quantity fields carry no validation attributes, so negative numbers and zero bind as
-    /// given.
-    /// </summary>
+    /// <summary>Stock held back from the quantity sent to Amazon.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.QuantityReserve")]
     public int QuantityReserve { get; set; }
 
@@ -178,16 +138,12 @@ public record AccountModel : BaseNopEntityModel
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ImportOrders")]
     public bool ImportOrders { get; set; }
 
-    /// <summary>
-    /// UIHint selects the DateTimeNullable editor template. An empty field binds to null.
-    /// </summary>
+    /// <summary>Date from which orders are imported when none have been synchronized yet.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.ImportOrdersFrom")]
     [UIHint("DateTimeNullable")]
     public DateTime? ImportOrdersFrom { get; set; }
 
-    /// <summary>
-    /// This field is nullable and has no editor hint.
-    /// </summary>
+    /// <summary>Time of the last order synchronization.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.LastOrdersSync")]
     public DateTime? LastOrdersSync { get; set; }
 
@@ -200,17 +156,12 @@ public record AccountModel : BaseNopEntityModel
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.UseOneCustomerForAllOrders")]
     public bool UseOneCustomerForAllOrders { get; set; }
 
-    /// <summary>
-    /// A plain string with no email-format attribute, so any text binds.
-    /// </summary>
+    /// <summary>Email of the customer that imported orders are placed under when no buyer email is used.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.VirtualCustomerEmail")]
     public string VirtualCustomerEmail { get; set; }
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.UnknownProductBehaviour")]
     public int UnknownProductBehaviourId { get; set; }
-    /// <summary>
-    /// Options for UnknownProductBehaviourId; item values must be integers.
-    /// </summary>
     public IList<SelectListItem> AvailableUnknownProductBehaviours { get; set; }
 
     // Tracking
@@ -220,24 +171,15 @@ public record AccountModel : BaseNopEntityModel
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.DefaultCarrierCode")]
     public string DefaultCarrierCode { get; set; }
 
-    /// <summary>
-    /// The mapping is held as one free-form string, and this model gives it no structure.
-    /// </summary>
+    /// <summary>Shipping method to Amazon carrier code mapping, one name=code pair per line.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Account.Fields.CarrierMapping")]
     public string CarrierMapping { get; set; }
 
     // Read-only
     public string StoreName { get; set; }
-    /// <summary>
-    /// These display fields have no display-name attributes. ListingMode is a text value held
-    /// alongside the numeric ListingModeId and is separate from it.
-    /// </summary>
     public string MarketplaceName { get; set; }
     public string ListingMode { get; set; }
     public string ListingCounts { get; set; }
-    /// <summary>
-    /// Nullable, so an account without a recorded creation time has no value here.
-    /// </summary>
     public DateTime? CreatedOn { get; set; }
 
     #endregion

@@ -1,19 +1,13 @@
-/*
- * Shapes one attribute-mapping row for the admin page. AttributeMapRowModel pairs an attribute's
- * description and choice lists with its current mapping, and AttributeMapSaveRow carries only the
- * mapping fields back. Both share Name, Source, FixedValue, Unit and Values, so a saved row can be
- * matched to a shown row by Name. The small positional records fill the value and option lists.
- */
 using System.Collections.Generic;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Models;
 
+/// <summary>
+/// Represents an Amazon attribute of a Product Type with its current mapping
+/// </summary>
 public record AttributeMapRowModel
 {
-    /// <summary>
-    /// Marked non-null only through null!, so whoever builds the row must set it; nothing here
-    /// checks.
-    /// </summary>
+    /// <summary>Amazon attribute name.</summary>
     public string Name { get; set; } = null!;
 
     public string? Title { get; set; }
@@ -36,10 +30,7 @@ public record AttributeMapRowModel
 
     public string? PluginSource { get; set; }
 
-    /// <summary>
-    /// Collections start empty instead of null, so a row with no choices can be looped over without
-    /// a null check.
-    /// </summary>
+    /// <summary>Dimension parts that make up a measure attribute.</summary>
     public IList<string> MeasureParts { get; set; } = new List<string>();
 
     public bool HasCurrency { get; set; }
@@ -73,6 +64,9 @@ public record AttributeMapValueModel(string Value, string Name);
 
 public record AttributeMapOptionModel(int Id, string Name);
 
+/// <summary>
+/// Represents an attribute mapping posted back for saving
+/// </summary>
 public record AttributeMapSaveRow
 {
     public string Name { get; set; } = null!;
@@ -83,9 +77,6 @@ public record AttributeMapSaveRow
 
     public string? Unit { get; set; }
 
-    /// <summary>
-    /// Unlike the row model's IDictionary, this is a concrete Dictionary, and it starts empty when
-    /// no values are given.
-    /// </summary>
+    /// <summary>Amazon values by specification attribute option identifier.</summary>
     public Dictionary<int, string> Values { get; set; } = new Dictionary<int, string>();
 }

@@ -1,9 +1,3 @@
-/*
- * View model for the add-on's admin settings page: licence fields, logging and retention options,
- * per-run batch sizes, account counts, background task rows and section-hide flags, all as plain
- * settable properties. Properties with NopResourceDisplayName take their labels from nopCommerce
- * locale resources under the given keys. Unset strings stay null, numbers zero and flags false.
- */
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Web.Framework.Models;
@@ -11,13 +5,12 @@ using Nop.Web.Framework.Mvc.ModelBinding;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Models;
 
+/// <summary>
+/// Represents the plugin configuration model
+/// </summary>
 public record ConfigurationModel : BaseNopModel
 {
     #region Ctor
-    /// <summary>
-    /// Both lists start empty rather than null, so a view can enumerate them even when no log modes
-    /// or tasks are added.
-    /// </summary>
     public ConfigurationModel()
     {
         AvailableLogModes = new List<SelectListItem>();
@@ -40,10 +33,7 @@ public record ConfigurationModel : BaseNopModel
     public LicenseStatus LicenseStatus { get; set; }
     public string TrialPeriodEnd { get; set; }
 
-    /// <summary>
-    /// LogModeId holds the chosen option, while AvailableLogModes only supplies the choices shown
-    /// for it.
-    /// </summary>
+    /// <summary>Selected logging mode.</summary>
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Fields.LogMode")]
     public int LogModeId { get; set; }
     public IList<SelectListItem> AvailableLogModes { get; set; }
@@ -71,9 +61,6 @@ public record ConfigurationModel : BaseNopModel
 
     public IList<ScheduleTaskInfoModel> ScheduleTasks { get; set; }
 
-    /// <summary>
-    /// All three hide flags default to false, so no section is hidden unless a flag is set.
-    /// </summary>
     public bool HideGeneralBlock { get; set; }
 
     public bool HideTasksBlock { get; set; }

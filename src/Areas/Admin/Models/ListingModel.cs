@@ -44,7 +44,7 @@ public record ListingModel : BaseNopEntityModel
 
     #endregion
 
-    #region Product Type (PT)
+    #region Product type
 
     [NopResourceDisplayName("Admin.MelveVo.Plugin.Marketplace.Amazon.Listing.ProductType")]
     public string ProductType { get; set; }

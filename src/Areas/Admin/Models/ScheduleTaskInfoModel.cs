@@ -1,12 +1,11 @@
-/*
- * One row of status for a background task: existence, enabled state, interval and last start and
- * success times.
- */
 using System;
 using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Marketplace.Amazon.Areas.Admin.Models;
 
+/// <summary>
+/// Represents the status of one of the plugin's scheduled tasks
+/// </summary>
 public record ScheduleTaskInfoModel : BaseNopModel
 {
     #region Properties
@@ -14,9 +13,6 @@ public record ScheduleTaskInfoModel : BaseNopModel
     public bool Exists { get; set; }
     public bool Enabled { get; set; }
     public int IntervalMinutes { get; set; }
-    /// <summary>
-    /// Null here means no time is recorded, unlike DateTime's default value.
-    /// </summary>
     public DateTime? LastStart { get; set; }
     public DateTime? LastSuccess { get; set; }
     public string RunButtonName { get; set; }
