@@ -63,11 +63,11 @@ public partial class AmazonListingBuilder
             }
             case AmazonProductField.OldPrice:
             {
-                var (listPrice, isCurrent, listPriceError) = await GetListPriceAsync(context.Account, context.Marketplace, product, context.Combination);
+                var (listPrice, isOldPrice, listPriceError) = await GetListPriceAsync(context.Account, context.Marketplace, product, context.Combination);
                 if (!string.IsNullOrEmpty(listPriceError))
                     return (values, null, "Amazon old_price (list_price)", listPriceError);
 
-                values.Add((FormatNumber(listPrice.Value), FormatNumber(listPrice.Value) + " " + currencyCode + (isCurrent ? string.Empty : " (older price)")));
+                values.Add((FormatNumber(listPrice.Value), FormatNumber(listPrice.Value) + " " + currencyCode + (isOldPrice ? " (older price)" : string.Empty)));
                 return (values, null, "Amazon old_price (list_price)", null);
             }
             case AmazonProductField.Weight:

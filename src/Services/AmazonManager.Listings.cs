@@ -88,7 +88,7 @@ public partial class AmazonManager
             var logLevel = string.IsNullOrEmpty(issuesError) ? AmazonLogLevel.Information : AmazonLogLevel.Warning;
 
             await _logService.LogAsync(account, AmazonLogType.Listing, logLevel,
-                $"Listing for {listing.Sku} is {listing.Status}" + (string.IsNullOrEmpty(listing.Asin) ? string.Empty : " (ASIN " + listing.Asin)
+                $"Listing for {listing.Sku} is {listing.Status}" + (string.IsNullOrEmpty(listing.Asin) ? string.Empty : " (ASIN " + listing.Asin + ")")
                 + (string.IsNullOrEmpty(issuesError) ? string.Empty : " - " + issuesError), response.FormatDetails(), productId: listing.ProductId, sku: listing.Sku);
         }
 
