@@ -66,8 +66,8 @@ public class AmazonMarketplaceController(
 
     protected async Task LogMessageAsync(string message)
     {
-        var s = await _amazonManager.LoadSettingsAsync();
-        if (s.showDebugInfo)
+        var settings = await _amazonManager.LoadSettingsAsync();
+        if (settings.showDebugInfo)
             await _zendatraLogger.LogMessageAsync(message);
     }
 
