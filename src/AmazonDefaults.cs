@@ -748,8 +748,8 @@ public class AmazonDefaults
     public static string ItemNameProperty => "item_name";
     public static string BrandProperty => "brand";
     public static string ManufacturerProperty => "manufacturer";
-    public static string ProductDescriptionProperty => DescriptionAttribute;
-    public static string BulletPointProperty => BulletPointAttribute;
+    public const string ProductDescriptionProperty = "product_description";
+    public const string BulletPointProperty = "bullet_point";
     public static string ExternalProductIdProperty => "externally_assigned_product_identifier";
     public static string ProductIdentifierExemptionProperty => "supplier_declared_has_product_identifier_exemption";
     public static string MainProductImageProperty => "main_product_image_locator";
@@ -757,14 +757,11 @@ public class AmazonDefaults
     public static string RecommendedBrowseNodesProperty => "recommended_browse_nodes";
     public static string PurchasableOfferProperty => "purchasable_offer";
     public static string FulfillmentAvailabilityProperty => "fulfillment_availability";
-    public static string VariationThemeProperty => VariationThemeAttribute;
-    public static string VariationThemeAttribute => "variation_theme";
+    public static string VariationThemeProperty => "variation_theme";
     public static string ParentageLevelProperty => "parentage_level";
     public static string ChildParentSkuRelationshipProperty => "child_parent_sku_relationship";
     public static string RelationshipTypeProperty => "child_relationship_type";
     public static string ParentSkuProperty => "parent_sku";
-    public const string DescriptionAttribute = "product_description";
-    public const string BulletPointAttribute = "bullet_point";
 
     /// <summary>
     /// Parentage levels of a listing.

@@ -104,7 +104,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 
                     var useLocalization = context.LanguageId > 0 && amazonAttribute.HasLanguageTag
                         && !amazonAttribute.AllowedValues.Any();
-                    var isBulletPoint = string.Equals(amazonAttribute.Name, AmazonDefaults.BulletPointAttribute,
+                    var isBulletPoint = string.Equals(amazonAttribute.Name, AmazonDefaults.BulletPointProperty,
                         StringComparison.InvariantCultureIgnoreCase);
                     foreach (var (_, productAttribute, option) in productAttributes
                         .Where(item => item.AttributeId == map.SpecificationAttributeId))
@@ -152,7 +152,7 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
                     }
                 }
 
-                if (string.Equals(amazonAttribute.Name, AmazonDefaults.BulletPointAttribute, StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(amazonAttribute.Name, AmazonDefaults.BulletPointProperty, StringComparison.InvariantCultureIgnoreCase))
                     values = values
                         .SelectMany(item => item.RawValue?.Contains('\n') == true
                             ? item.RawValue.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
@@ -162,8 +162,8 @@ namespace MelveVo.Plugin.Marketplace.Amazon.Services
 
                 var maxLength = amazonAttribute.Name.ToLowerInvariant() switch
                 {
-                    AmazonDefaults.DescriptionAttribute => AmazonDefaults.MaxDescriptionLength,
-                    AmazonDefaults.BulletPointAttribute => AmazonDefaults.MaxBulletPointLength,
+                    AmazonDefaults.ProductDescriptionProperty => AmazonDefaults.MaxDescriptionLength,
+                    AmazonDefaults.BulletPointProperty => AmazonDefaults.MaxBulletPointLength,
                     _ => 0
                 };
                 if (maxLength > 0)

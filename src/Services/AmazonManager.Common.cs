@@ -241,7 +241,7 @@ public partial class AmazonManager
                 if (!string.IsNullOrWhiteSpace(name))
                     schema.RequiredAttributes.Add(name);
             }
-        if (root["properties"]?[AmazonDefaults.VariationThemeAttribute] is JToken themeProperty &&
+        if (root["properties"]?[AmazonDefaults.VariationThemeProperty] is JToken themeProperty &&
             themeProperty.SelectTokens(AmazonDefaults.VariationThemeNamesPath).OfType<JArray>().FirstOrDefault() is JArray themes)
             foreach (var theme in themes)
             {
